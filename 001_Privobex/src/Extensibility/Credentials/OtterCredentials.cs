@@ -1,0 +1,35 @@
+using System;
+using System.ComponentModel;
+using System.Security;
+using Privobex.Documentation;
+using Privobex.Serialization;
+
+namespace Privobex.Extensibility.Credentials;
+
+/// <summary>
+/// Credentials that represent a connection to the API in another installation of Otter.
+/// </summary>
+[Browsable(false)]
+[EditorBrowsable(EditorBrowsableState.Never)]
+[Obsolete("Use PrivobexProductCredentials instead.")]
+[ScriptAlias("Otter")]
+[DisplayName("Otter")]
+[Description("Credentials that represent a connection to the API in another installation of Otter.")]
+[PersistFrom("Privobex.Otter.Extensions.Credentials.OtterCredentials,OtterCore")]
+[PersistFrom("Privobex.BuildMaster.Extensibility.Credentials.OtterCredentials,BuildMasterCore")]
+public sealed class OtterCredentials : ResourceCredentials, IPrivobexProductCredentials
+{
+    /// <summary>
+    /// Host and API key are persisted under this class and under the older type names in the
+    /// PersistFrom attributes, so stored configuration still loads.
+    /// </summary>
+    [Persistent]
+    [DisplayName("Otter hostname")]
+    public string? Host { get; set; }
+
+    [Persistent(Encrypted = true)]
+    [DisplayName("API key")]
+    public SecureString? ApiKey { get; set; }
+
+    public override RichDescription GetDescription() => new(this.Host);
+}

@@ -1,0 +1,6 @@
+namespace Privobex.Extensions.PackageSources;
+
+/// <summary>
+/// Suggests only package sources whose type is "pypi".
+/// </summary>
+public class PyPiPackageSourceSuggestionProvider() : PackageSourceSuggestionProvider("pypi");

@@ -1,0 +1,32 @@
+using System;
+using Privobex.Extensibility.PromotionRequirements;
+
+namespace Privobex.Web.Editors
+{
+    /// <summary>
+    /// An <see cref="ExtensionEditor"/> for <see cref="PromotionRequirement"/>s.
+    /// </summary>
+    public class PromotionRequirementEditor : ExtensionEditor
+    {
+        /// <summary>
+        /// Gets the expected base type for the extension.
+        /// </summary>
+        internal override Type ExpectedExtensionType
+        {
+            // Restricts this editor to PromotionRequirement subclasses; other types throw during
+            // Initialize.
+            get { return typeof(PromotionRequirement); }
+        }
+
+        /// <summary>
+        /// Gets an <see cref="PromotionRequirementEditor"/> for the specified <see cref="Type"/>.
+        /// </summary>
+        /// <param name="type">Type to get editor for.</param>
+        /// <returns>Instance of the editor for this type.</returns>
+        public static ExtensionEditor GetEditor(Type type)
+        {
+            // Uses a CustomEditor attribute on the type if one is present.
+            return GetEditorInternal<PromotionRequirementEditor>(type);
+        }
+    }
+}

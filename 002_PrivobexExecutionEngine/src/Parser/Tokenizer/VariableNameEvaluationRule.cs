@@ -1,0 +1,58 @@
+using System.Buffers;
+
+namespace Privobex.ExecutionEngine.Parser.Tokenizer;
+
+internal sealed class VariableNameEvaluationRule : TokenEvaluationRule
+{
+    public override TokenResultSet? EvaluateRule(RewindableReader reader)
+    {
+        // Location is captured after the first read, so it points just past the sigil rather than
+        // at it.
+        var c = reader.Read();
+        if (c < 0)
+            return null;
+
+        var location = reader.Location;
+
+        if (c != '$' && c != '%' && c != '@')
+        {
+            reader.Unread((char)c);
+            return null;
+        }
+
+        using var result = new StackBuffer(stackalloc char[64]);
+
+        result.Append((char)c);
+        c = reader.Read();
+
+        // With braces the name runs to the closing brace and may hold any character; an unclosed
+        // brace consumes the rest of the input.
+        if (c == '{')
+        {
+            result.Append('{');
+            while (c >= 0)
+            {
+                c = reader.Read();
+                result.Append((char)c);
+                if (c == '}')
+                    break;
+            }
+        }
+        else
+        {
+            while (c >= 0 && (char.IsLetterOrDigit((char)c) || c == '_'))
+            {
+                result.Append((char)c);
+                c = reader.Read();
+            }
+            // The character that stopped the name is pushed back for the next rule; at end of
+            // input there is nothing to return.
+            if (c >= 0)
+                reader.Unread((char)c);
+        }
+
+        return new TokenResultSet(
+            new Token(result.ToString(), TokenType.Variable, location with { Length = result.Length })
+        );
+    }
+}
