@@ -1,20 +1,23 @@
-namespace Privobex.ExecutionEngine
+using Privobex.ExecutionEngine.Executer;
+using Privobex.ExecutionEngine.Variables;
+
+namespace Privobex.ExecutionEngine;
+
+/// <summary>
+/// Host callbacks that supply log scopes, actions, globals, variables and external contexts.
+/// </summary>
+public interface IExecutionHostEnvironment
 {
+    object? DefaultExternalContext { get; }
+
+    ActiveNamedScope CreateLogScope(ScopeIdentifier current, ActiveNamedScope? parent);
+    Task<NamedTemplate?> TryGetGlobalTemplateAsync(string templateName, IExecuterContext? context);
     /// <summary>
-    /// Host callbacks that supply expressions, actions, globals and external contexts.
+    /// Returning null means no such global exists.
     /// </summary>
-    public interface IExecutionHostEnvironment
-    {
-        object DefaultExternalContext { get; }
+    Task<IRuntimeVariable?> TryGetGlobalVariableAsync(RuntimeVariableName variableName, IExecuterContext context);
 
-        NamedMethod TryGetGlobalMethod(string methodName);
-        /// <summary>
-        /// Returning null means no such global exists.
-        /// </summary>
-        IRuntimeVariable TryGetGlobalVariable(string variableName, IExecuterContext context);
-
-        RuntimeValue EvaluateExpression(string expression, IExecuterContext context);
-        ActionExecutionResult ExecuteAction(ActionStatement actionStatement, IExecuterContext context);
-        object GetExternalContext(string contextType, string contextValue, IExecuterContext currentContext);
-    }
+    IVariableEvaluationContext GetVariableEvaluationContext(IExecuterContext? context);
+    Task<ActionExecutionResult> ExecuteActionAsync(ActionStatement actionStatement, IExecuterContext context);
+    Task<object?> GetExternalContextAsync(string contextType, string? contextValue, IExecuterContext currentContext);
 }

@@ -1,16 +1,11 @@
-using System;
+namespace Privobex.ExecutionEngine;
 
-namespace Privobex.ExecutionEngine
+/// <summary>
+/// A named runtime value that scripts can read.
+/// </summary>
+public interface IRuntimeVariable
 {
-    /// <summary>
-    /// A named runtime value that scripts can read and assign.
-    /// </summary>
-    public interface IRuntimeVariable
-    {
-        string Name { get; }
-        RuntimeValueType Type { get; }
+    RuntimeVariableName Name { get; }
 
-        RuntimeValue GetValue();
-        void SetValue(RuntimeValue value);
-    }
+    RuntimeValue GetValue();
 }

@@ -512,7 +512,7 @@ public sealed class ExecuterThread
                 var retVal = await this.EvaluateExpressionAsync(value, context).ConfigureAwait(false);
                 // Lock and await tokens must evaluate to text. Any other value type fails the
                 // statement.
-                if (retVal.ValueType != AtomType.ValueType.PlainText)
+                if (retVal.ValueType != RuntimeValueType.Scalar)
                     throw new ExecutionFailureException($"Invalid value for \"{key}\" in execution directive statement; expected a text value but received \"{retVal}\".");
 
                 return retVal.AsString() ?? string.Empty;

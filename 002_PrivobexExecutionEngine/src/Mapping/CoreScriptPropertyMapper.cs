@@ -6,6 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Security;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Variables;
+using Privobex.Extensibility.Operations;
 
 #nullable enable
 

@@ -69,5 +69,9 @@ internal ref struct StackBuffer
             return this.bufferLength == other.Length && other.Equals(this.buffer[..other.Length], comparison);
         }
     }
+    /// <summary>
+    /// Drops the heap buffer, if one was needed; the span belongs to the caller.
+    /// </summary>
+    public void Dispose() => this.bigBuffer = null;
     public readonly override string ToString() => this.bigBuffer?.ToString() ?? this.buffer[..this.bufferLength].ToString();
 }

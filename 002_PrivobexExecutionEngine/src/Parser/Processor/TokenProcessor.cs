@@ -275,7 +275,7 @@ public sealed class TokenProcessor
                     // then dropped and the argument is still added.
                     if (defaultValue != null)
                         this.LogError("Keyword \"out\" cannot be used with a template argument that has a default value.", defaultValue);
-                    args.Add(new TemplateArgumentInfo(RuntimeVariableName.Parse(name.Text), isOutParam: true));
+                    args.Add(new TemplateArgumentInfo(RuntimeVariableName.Parse(name.Text), isOut: true));
                 }
                 else
                 {

@@ -45,7 +45,7 @@ internal sealed class ActionWithPositionalArgumentEvaluationRule : TokenEvaluati
         }
 
         return new TokenResultSet(
-            [new Token(symbolText, TokenType.Action, location with { Length = symbolText.Length }, 0)],
+            [new Token(symbolText, TokenType.ActionName, location with { Length = symbolText.Length }, 0)],
             TokenizerState.ActionDefaultArgumentValue
         );
     }

@@ -9,42 +9,42 @@ internal sealed class DelimiterRule
     private DelimiterRule() { }
 
     /// <summary>
-    /// Moves into targetState. When exitCurrentState is true, the current state is also left, with
+    /// Moves into targetState. When overrideableState is true, the current state is also left, with
     /// both TargetState and ExitState set.
     /// </summary>
-    public static DelimiterRule Enter(Delimiter delimiter, TokenType delimiterToken, TokenizerState targetState, TokenType? symbolToken = null, bool exitCurrentState = false)
+    public static DelimiterRule Enter(Delimiter delimiter, TokenType delimiterToken, TokenizerState targetState, TokenType? returnType = null, bool overrideableState = false)
     {
         return new()
         {
             Delimiter = delimiter,
             DelimiterToken = delimiterToken,
             TargetState = targetState,
-            SymbolToken = symbolToken,
-            ExitState = exitCurrentState
+            SymbolToken = returnType,
+            ExitState = overrideableState
         };
     }
     /// <summary>
     /// Leaves the current state without entering another one.
     /// </summary>
-    public static DelimiterRule Exit(Delimiter delimiter, TokenType delimiterToken, TokenType? symbolToken = null)
+    public static DelimiterRule Exit(Delimiter delimiter, TokenType delimiterToken, TokenType? returnType = null)
     {
         return new()
         {
             Delimiter = delimiter,
             DelimiterToken = delimiterToken,
-            SymbolToken = symbolToken,
+            SymbolToken = returnType,
             ExitState = true
         };
     }
     /// <summary>
     /// Produces the delimiter token with no change of state.
     /// </summary>
-    public static DelimiterRule NoChange(Delimiter delimiter, TokenType delimiterToken, TokenType? symbolToken = null)
+    public static DelimiterRule NoChange(Delimiter delimiter, TokenType delimiterToken, TokenType? returnType = null)
     {
         return new()
         {
             Delimiter = delimiter,
-            SymbolToken = symbolToken,
+            SymbolToken = returnType,
             DelimiterToken = delimiterToken
         };
     }

@@ -42,7 +42,7 @@ internal sealed class ImplicitValueEvaluationRule(params char[] delimiters) : To
         s = s.Trim();
 
         return new TokenResultSet(
-            [new Token(s, TokenType.ImplicitValue, location with { Length = s.Length })]
+            [new Token(s, TokenType.String, location with { Length = s.Length })]
         );
     }
 }

@@ -4,11 +4,11 @@ namespace Privobex.ExecutionEngine.Parser.Tokenizer;
 /// Keeps the wrapped rule's tokens but replaces its state change with these values, even when they
 /// are null or false.
 /// </summary>
-internal sealed class OverrideStateChangeRule(TokenEvaluationRule rule, TokenizerState? targetState = null, bool exitCurrentState = false) : TokenEvaluationRule
+internal sealed class OverrideStateChangeRule(TokenEvaluationRule rule, TokenizerState? targetState = null, bool overrideableState = false) : TokenEvaluationRule
 {
     public TokenEvaluationRule Rule { get; } = rule;
     public TokenizerState? TargetState { get; } = targetState;
-    public bool ExitCurrentState { get; } = exitCurrentState;
+    public bool ExitCurrentState { get; } = overrideableState;
 
     public override TokenResultSet? EvaluateRule(RewindableReader reader)
     {

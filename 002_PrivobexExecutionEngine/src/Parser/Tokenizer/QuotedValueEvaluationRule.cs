@@ -26,10 +26,8 @@ internal sealed class QuotedValueEvaluationRule : TokenEvaluationRule
             return null;
         }
 
-        StackBuffer builder;
         Token token;
-        Span<char> buffer = stackalloc char[64];
-        builder = new(buffer);
+        var builder = new StackBuffer(stackalloc char[64]);
         c = reader.Read();
         while (c > 0 && c != this.Quote && c != '\n' && c != '\r')
         {

@@ -20,9 +20,7 @@ internal sealed class SymbolStringEvaluationRule(TokenizerState? targetState = n
         if (c < 0)
             return null;
 
-        StackBuffer builder;
-        Span<char> buffer = stackalloc char[64];
-        builder = new(buffer);
+        var builder = new StackBuffer(stackalloc char[64]);
         while (c >= 0 && char.IsLetterOrDigit((char)c))
         {
             builder.Append((char)c);

@@ -22,9 +22,7 @@ internal sealed class TemplateNameEvaluationRule : TokenEvaluationRule
             return null;
         }
 
-        StackBuffer builder;
-        Span<char> buffer = stackalloc char[64];
-        builder = new(buffer);
+        var builder = new StackBuffer(stackalloc char[64]);
         builder.Append((char)c);
 
         c = reader.Read();

@@ -8,7 +8,10 @@ namespace Privobex.ExecutionEngine.Parser.Tokenizer;
 /// </summary>
 internal sealed class TokenResultSet
 {
-    public TokenResultSet(IEnumerable<Token> tokens, TokenizerState? targetState, bool exitState)
+    public TokenResultSet(Token token) : this([token])
+    {
+    }
+    public TokenResultSet(IEnumerable<Token> tokens, TokenizerState? targetState = null, bool exitState = false)
     {
         this.Tokens = tokens;
         this.TargetState = targetState;

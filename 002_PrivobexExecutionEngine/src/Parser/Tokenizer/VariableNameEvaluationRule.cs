@@ -52,7 +52,7 @@ internal sealed class VariableNameEvaluationRule : TokenEvaluationRule
         }
 
         return new TokenResultSet(
-            new Token(result.ToString(), TokenType.Variable, location with { Length = result.Length })
+            new Token(result.ToString(), TokenType.VariableName, location with { Length = result.Length })
         );
     }
 }

@@ -28,7 +28,7 @@ internal sealed class WithValueEvaluationRule : TokenEvaluationRule
             return null;
 
         return new TokenResultSet(
-            new Token(result.ToString(), TokenType.StructuredNameSegment, location with { Length = result.Length })
+            new Token(result.ToString(), TokenType.String, location with { Length = result.Length })
         );
     }
 }
