@@ -76,3 +76,70 @@ public class ParserTests
         Assert.True(result.Script.Templates["greet"].Parameters["Greeting"].IsOut);
     }
 }
+
+public class ParserErrorAndRoundTripTests
+{
+    [Fact]
+    public void MistakeGivesErrorWithLineAndNoScript()
+    {
+        var result = Compiler.CompileText("set $a = 1;\nset $b 2;\n");
+
+        Assert.Null(result.Script);
+        var error = Assert.Single(result.Errors);
+        Assert.Equal(ScriptErrorLevel.Error, error.Level);
+        Assert.Equal(2, error.LineNumber);
+
+        var unclosed = Compiler.CompileText("if $a\n{\n    warn;\n");
+        Assert.Null(unclosed.Script);
+        Assert.Contains(unclosed.Errors, e => e.Message.Contains("End of file"));
+    }
+
+    [Fact]
+    public void ValidateRunsBuiltInRulesAndHandlers()
+    {
+        var result = Compiler.CompileText("global $g = 1;\nLog-Information x;\nglobal $h;");
+        Assert.Null(result.Script);
+        Assert.Contains(result.Errors, e => e.Message.Contains("global") && e.LineNumber == 3);
+
+        var script = Compiler.CompileText("Forbidden-Action;\nAllowed;").Script!;
+        var errors = Compiler.Validate(script, (_, e) =>
+        {
+            if (e.Statement is ActionStatement { ActionName.Name: "Forbidden-Action" })
+                e.AddError("not allowed");
+        }).ToList();
+        var error = Assert.Single(errors);
+        Assert.Equal(1, error.LineNumber);
+
+        Assert.Contains(Compiler.CompileText("foreach $x in $notAList { }").Errors, e => e.Message.Contains("vector"));
+    }
+
+    [Fact]
+    public void WrittenScriptCompilesToTheSameStatements()
+    {
+        var script = Compiler.CompileText("""
+            # described
+            set local $a = "two words; with separator";
+            set %m.key = >>multi
+            line>>;
+            if !($a == x || $b != y) { force warn; } else if $c { throw oops; }
+            with lock = !mutex, timeout = 5 { Run-It 'a, b' (Arg: @(1, 2), Out => @o); }
+            for server web01 { foreach role in @roles { break; } }
+            template T<$x = default, out $y> { return; }
+            call T(x: 1);
+            log-warning careful;
+            """).Script!;
+
+        var first = Write(script);
+        var recompiled = Compiler.CompileText(first);
+        Assert.Empty(recompiled.Errors);
+        Assert.Equal(first, Write(recompiled.Script!));
+        Assert.Equal(script.EnumerateStatements().Select(s => s.GetType()), recompiled.Script!.EnumerateStatements().Select(s => s.GetType()));
+    }
+
+    private static string Write(ScopedStatementBlock script)
+    {
+        using var text = new StringWriter();
+        script.Write(new ScriptWriter(text) { Indent = true, TabSize = 4 });
+        return text.ToString();
+    }
+}
