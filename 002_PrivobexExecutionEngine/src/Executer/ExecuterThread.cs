@@ -156,7 +156,15 @@ public sealed class ExecuterThread
                     // this thread reports.
                     if (this.Supervisor.GetAwaitableThreads(this, null).Count > 0)
                     {
-                        await this.ExecuteAsync(new AwaitStatement(null)).ConfigureAwait(false);
+                        // A failed child fails this thread as an unhandled error would.
+                        try
+                        {
+                            await this.ExecuteAsync(new AwaitStatement(null)).ConfigureAwait(false);
+                        }
+                        catch (ExecutionFailureException)
+                        {
+                            await this.HandleErrorAsync().ConfigureAwait(false);
+                        }
                     }
                     break;
                 }

@@ -45,5 +45,13 @@ public sealed class ProcessedString
         return member.AssignMemberAsync(value, context);
     }
 
-    public override string ToString() => this.Value.ToString()!;
+    /// <summary>
+    /// Writes the expression as script text.
+    /// </summary>
+    public override string ToString()
+    {
+        using var writer = new StringWriter();
+        this.Value.WriteOuter(writer);
+        return writer.ToString();
+    }
 }
