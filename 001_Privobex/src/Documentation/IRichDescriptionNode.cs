@@ -1,10 +1,20 @@
-namespace Privobex.Documentation;
-
-/// <summary>
-/// A piece of description that can be written as plain text or as HTML.
-/// </summary>
-public interface IRichDescriptionNode
+namespace Privobex.Documentation
 {
-    void WritePlainText(TextWriter writer);
-    void WriteHtml(TextWriter writer);
+    /// <summary>
+    /// Rich description node within RichDescriptions.
+    /// </summary>
+    public interface IRichDescriptionNode
+    {
+        /// <summary>
+        /// Renders the node in plain text format.
+        /// </summary>
+        /// <param name="writer">Writer to output content to.</param>
+        void WritePlainText(TextWriter writer);
+
+        /// <summary>
+        /// Renders the node as HTML.
+        /// </summary>
+        /// <param name="writer">Writer to output content to.</param>
+        void WriteHtml(TextWriter writer);
+    }
 }

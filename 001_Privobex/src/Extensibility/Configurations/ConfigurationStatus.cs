@@ -18,5 +18,20 @@ public enum ConfigurationStatus
     /// <summary>
     /// Requested configuration has drifted.
     /// </summary>
-    Drifted = 2
+    Drifted = 2,
+
+    /// <summary>
+    /// The configuration matches its ensure template.
+    /// </summary>
+    InEffect = 3,
+
+    /// <summary>
+    /// The configuration matches its verify template.
+    /// </summary>
+    Normal = 4,
+
+    /// <summary>
+    /// The configuration differs from its verify template.
+    /// </summary>
+    Warning = 5
 }

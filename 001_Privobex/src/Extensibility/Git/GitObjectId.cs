@@ -273,6 +273,27 @@ public readonly partial struct GitObjectId : IEquatable<GitObjectId>, ISpanForma
     public override string ToString() => this.ToString(null, null);
 
     /// <summary>
+    /// Writes the ID as lower-case hex: all 40 digits, or the first 7 with the "s" (short) format.
+    /// </summary>
+    public bool TryFormat(Span<char> destination, out int charsWritten, ReadOnlySpan<char> format, IFormatProvider? provider)
+    {
+        var length = format.Equals("s", StringComparison.OrdinalIgnoreCase) ? 7 : 40;
+        if (destination.Length < length)
+        {
+            charsWritten = 0;
+            return false;
+        }
+
+        Span<byte> bytes = stackalloc byte[20];
+        this.WriteTo(bytes);
+        for (int i = 0; i < length; i++)
+            destination[i] = FormatHexDigit(i % 2 == 0 ? bytes[i / 2] >> 4 : bytes[i / 2] & 0xF);
+
+        charsWritten = length;
+        return true;
+    }
+
+    /// <summary>
     /// d must be in the range 0–15, and the output is lower case; for example, 11 gives 'b'.
     /// </summary>
     private static char FormatHexDigit(int d) => (char)(d < 10 ? '0' + d : 'a' + d - 10);

@@ -1,3 +1,4 @@
+using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Parser.Processor;
 

@@ -3,9 +3,7 @@ using Privobex.Documentation;
 using Privobex.Extensibility.Configurations;
 using Privobex.ExecutionEngine.Executer;
 using Privobex.ExecutionEngine.Mapping;
-using Privobex.ExecutionEngine.Serialization;
 using Privobex.Serialization;
-using Privobex.Web.Handlers.Documentation;
 
 namespace Privobex.Extensibility.Operations
 {

@@ -48,5 +48,6 @@ public enum RaftItemType
     /// <summary>
     /// Release template.
     /// </summary>
-    ReleaseTemplate = 9
+    ReleaseTemplate = 9,
+    Server = 12
 }

@@ -5,9 +5,11 @@ using System.IO.Compression;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Privobex.Documentation;
+using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Parser;
 using Privobex.Extensibility.FileSystems;
 using Privobex.Extensibility.UserDirectories;
+using static Privobex.PrivobexLib;
 
 namespace Privobex.Extensibility.RaftRepositories
 {

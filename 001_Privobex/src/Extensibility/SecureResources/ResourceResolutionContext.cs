@@ -9,5 +9,5 @@ public sealed record ResourceResolutionContext(
     /// <summary>
     /// Shared context with no application ID, which resource lookup treats as global scope.
     /// </summary>
-    public static readonly ResourceResolutionContext None = new(null);
+    public static readonly ResourceResolutionContext None = new(ApplicationId: null);
 }

@@ -1,4 +1,3 @@
-using Privobex.Extensibility.Providers;
 
 namespace Privobex.Extensibility.VariableFunctions
 {

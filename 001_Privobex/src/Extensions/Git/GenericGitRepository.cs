@@ -4,6 +4,7 @@ using Privobex.Extensibility.Credentials;
 using Privobex.Extensibility.Git;
 using Privobex.Extensions.Credentials;
 using Privobex.Serialization;
+using UsernamePasswordCredentials = Privobex.Extensions.Credentials.UsernamePasswordCredentials;
 
 namespace Privobex.Extensions.Git;
 

@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using Privobex.Extensibility;
 using Privobex.Extensibility.Credentials;
-using Privobex.Extensibility.ResourceMonitor;
 
 namespace Privobex.Web.Editors
 {

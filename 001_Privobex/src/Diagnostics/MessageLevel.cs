@@ -1,0 +1,12 @@
+namespace Privobex.Diagnostics;
+
+/// <summary>
+/// Severity of a logged message.
+/// </summary>
+public enum MessageLevel
+{
+    Debug,
+    Information,
+    Warning,
+    Error
+}

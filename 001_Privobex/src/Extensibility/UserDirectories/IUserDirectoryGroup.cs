@@ -1,0 +1,8 @@
+namespace Privobex.Extensibility.UserDirectories;
+
+/// <summary>
+/// A group of a user directory.
+/// </summary>
+public interface IUserDirectoryGroup : IUserDirectoryPrincipal, IEquatable<IUserDirectoryGroup>
+{
+}
