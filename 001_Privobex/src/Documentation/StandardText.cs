@@ -83,17 +83,16 @@ public class StandardText(string text) : IRichDescriptionNode
         }
         else if (value is IndexedTextValue i)
         {
-            WriteHtml(i.Value, writer);
+            WritePlainText(i.Value, writer);
             writer.Write('[');
-            WriteHtml(i.Index, writer);
+            WritePlainText(i.Index, writer);
             writer.Write(']');
         }
         else if (value is MapKeyTextValue m)
         {
-            writer.Write("<span class=\"variable\">");
-            WriteHtml(m.Map, writer);
-            WebUtility.HtmlEncode(m.Key, writer);
-            writer.Write("</span>");
+            WritePlainText(m.Map, writer);
+            writer.Write('.');
+            writer.Write(m.Key);
         }
         else if (value is FunctionTextValue f)
         {
@@ -140,14 +139,28 @@ public class StandardText(string text) : IRichDescriptionNode
         }
     }
     /// <summary>
-    /// Only the literal, variable, function and array kinds produce output here. Indexed and
-    /// map-key fragments write nothing in HTML.
+    /// Fragments of kinds not handled below are written as nothing.
     /// </summary>
     private static void WriteHtml(TextValueFragment value, TextWriter writer)
     {
         if (value is LiteralTextValue l)
         {
             writer.Write(WebUtility.HtmlEncode(l.Text));
+        }
+        else if (value is IndexedTextValue i)
+        {
+            WriteHtml(i.Value, writer);
+            writer.Write('[');
+            WriteHtml(i.Index, writer);
+            writer.Write(']');
+        }
+        else if (value is MapKeyTextValue m)
+        {
+            writer.Write("<span class=\"variable\">");
+            WriteHtml(m.Map, writer);
+            writer.Write('.');
+            WebUtility.HtmlEncode(m.Key, writer);
+            writer.Write("</span>");
         }
         else if (value is VariableTextValue v)
         {
