@@ -1,0 +1,123 @@
+// Stand-in for the product server's operation runner: it finds the operation class of an action in
+// the loaded extension assemblies, sets its properties from the arguments, runs it against the
+// local agent stand-in the way the server runs each kind of operation, and prints its log.
+using System.Reflection;
+using Privobex.Diagnostics;
+using Privobex.ExecutionEngine;
+using Privobex.ExecutionEngine.Executer;
+using Privobex.Extensibility;
+using Privobex.Extensibility.Agents;
+using Privobex.Extensibility.Configurations;
+using Privobex.Extensibility.Operations;
+
+namespace Privobex.Host;
+
+public class OperationHost(TextWriter output, string workingDirectory) : ScriptHost(output)
+{
+    private readonly List<Type> operationTypes = [];
+    private readonly HostPropertyMapper mapper = new();
+
+    public LocalAgent Agent { get; } = new(workingDirectory);
+    public HostConfigurationStore Store { get; } = new();
+
+    /// <summary>
+    /// Makes the operations of an extension assembly available to scripts.
+    /// </summary>
+    public void LoadExtension(Assembly assembly)
+    {
+        this.operationTypes.AddRange(assembly.GetTypes().Where(t => typeof(Operation).IsAssignableFrom(t) && !t.IsAbstract && t.IsDefined(typeof(ScriptAliasAttribute))));
+    }
+
+    public override async Task<ActionExecutionResult> ExecuteActionAsync(ActionStatement actionStatement, IExecuterContext context)
+    {
+        var type = this.FindOperationType(actionStatement.ActionName);
+        if (type == null)
+            return await base.ExecuteActionAsync(actionStatement, context).ConfigureAwait(false);
+
+        var operation = (Operation)Activator.CreateInstance(type)!;
+        var status = ExecutionStatus.Normal;
+        operation.MessageLogged += (_, e) =>
+        {
+            context.LogScope.Log((LogLevel)e.Level, e.Message);
+            if (e.Level == MessageLevel.Error)
+                status = ExecutionStatus.Error;
+            else if (e.Level == MessageLevel.Warning && status < ExecutionStatus.Warning)
+                status = ExecutionStatus.Warning;
+        };
+
+        await this.mapper.SetPropertiesAsync(operation, actionStatement, this.GetVariableEvaluationContext(context), null).ConfigureAwait(false);
+
+        var operationContext = new OperationContext(this.Agent, this.Agent.WorkingDirectory, context.CancellationToken);
+        var result = await this.RunAsync(operation, operationContext).ConfigureAwait(false);
+
+        this.mapper.ReadOutputs(operation, actionStatement.OutArguments, context);
+        return result > status ? result : status;
+    }
+
+    private async Task<ExecutionStatus> RunAsync(Operation operation, OperationContext context)
+    {
+        switch (operation)
+        {
+            case EnsureOperation ensure:
+                // Ensure: collect, compare with the template, configure when drifted, store the status.
+                var actual = await ensure.CollectAsync(context).ConfigureAwait(false);
+                var comparison = await ensure.CompareAsync(actual, context).ConfigureAwait(false);
+                var reported = actual ?? ensure.GetConfigurationTemplate()!;
+                this.Store.Differences[(reported.ConfigurationTypeName ?? string.Empty, reported.ConfigurationKey ?? string.Empty)] = comparison.Differences;
+                if (!comparison.AreEqual)
+                {
+                    foreach (var difference in comparison.Differences)
+                        ensure.LogInformation($"Drift: {difference}");
+                    await ensure.ConfigureAsync(context).ConfigureAwait(false);
+                }
+                await ensure.StoreConfigurationStatusAsync(reported, comparison, this.Store).ConfigureAwait(false);
+                return ExecutionStatus.Normal;
+
+            case IComparingOperation verify:
+                // Verify: collect, compare with the template, store the status; drift is a warning.
+                var collected = await verify.CollectAsync(context).ConfigureAwait(false);
+                var results = await verify.CompareAsync(collected!, context).ConfigureAwait(false);
+                var verified = collected ?? verify.GetConfigurationTemplate();
+                this.Store.Differences[(verified.ConfigurationTypeName ?? string.Empty, verified.ConfigurationKey ?? string.Empty)] = results.Differences;
+                await verify.StoreConfigurationStatusAsync(verified, results, this.Store).ConfigureAwait(false);
+                foreach (var difference in results.Differences)
+                    operation.LogWarning($"Drift: {difference}");
+                return results.AreEqual ? ExecutionStatus.Normal : ExecutionStatus.Warning;
+
+            case CollectPackagesOperation packages:
+                // Packages are read from the operation rather than stored through it.
+                await ((ICollectingOperation)packages).CollectAsync(context).ConfigureAwait(false);
+                foreach (var package in packages.EnumerateCollectedPackages())
+                    await this.Store.StoreConfigurationAsync(package).ConfigureAwait(false);
+                return ExecutionStatus.Normal;
+
+            case ICollectingOperation collect:
+                var configuration = await collect.CollectAsync(context).ConfigureAwait(false);
+                if (configuration != null)
+                    await collect.StoreAsync(configuration, this.Store).ConfigureAwait(false);
+                return ExecutionStatus.Normal;
+
+            case IExecutingOperation execute:
+                await execute.ExecuteAsync(context).ConfigureAwait(false);
+                return ExecutionStatus.Normal;
+
+            default:
+                throw new ExecutionFailureException($"{operation.GetType().Name} is not an operation the host can run.");
+        }
+    }
+
+    private Type? FindOperationType(QualifiedName name)
+    {
+        return this.operationTypes.FirstOrDefault(t =>
+            t.GetCustomAttributes<ScriptAliasAttribute>().Any(a => string.Equals(a.Alias, name.Name, StringComparison.OrdinalIgnoreCase))
+            && (name.Namespace == null || string.Equals(ScriptNamespaceAttribute.GetScriptNamespace(t), name.Namespace, StringComparison.OrdinalIgnoreCase)));
+    }
+
+    private sealed class OperationContext(Agent agent, string workingDirectory, CancellationToken cancellationToken) : IOperationExecutionContext, IOperationCollectionContext
+    {
+        public Agent Agent { get; } = agent;
+        public string WorkingDirectory { get; } = workingDirectory;
+        public bool Simulation => false;
+        public CancellationToken CancellationToken { get; } = cancellationToken;
+    }
+}
