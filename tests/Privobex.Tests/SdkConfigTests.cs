@@ -18,10 +18,11 @@ internal static class TestVault
 {
     public static readonly string Key = Convert.ToBase64String(new byte[32]);
 
-    public static T Use<T>(Func<string, T> create, params object[] credentials) where T : PrivobexSdkConfig
+    public static T Use<T>(Func<string, T> create, params object[] credentials) where T : PrivobexSdkConfig => Use(create, credentials, []);
+    public static T Use<T>(Func<string, T> create, object[] credentials, object[] secureResources) where T : PrivobexSdkConfig
     {
         var path = Path.GetTempFileName();
-        File.WriteAllText(path, JsonSerializer.Serialize(new { config = new Dictionary<string, string> { [Persistence.EncryptionKeyConfigKey] = Key }, credentials }));
+        File.WriteAllText(path, JsonSerializer.Serialize(new { config = new Dictionary<string, string> { [Persistence.EncryptionKeyConfigKey] = Key }, credentials, secureResources }));
         var config = create(path);
         SDK.Current = config;
         return config;

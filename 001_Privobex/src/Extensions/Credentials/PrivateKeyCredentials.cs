@@ -42,7 +42,7 @@ public sealed class PrivateKeyCredentials : SecureCredentials
 
         // A null passphrase counts as none, the same as an empty one.
         if (this.Passphrase?.Length > 0)
-            description.AppendContent("with passphrase");
+            description.AppendContent(" with passphrase");
 
         if (this.UserName != null)
             description.AppendContent(", user: ", new Hilite(this.UserName));
