@@ -66,6 +66,10 @@ public class HostSdkConfig : PrivobexSdkConfig
     /// The stand-in has no signed-in user.
     /// </summary>
     public override IUserDirectoryUser? GetCurrentUser() => null;
+    /// <summary>
+    /// The stand-in has no user directories.
+    /// </summary>
+    public override UserDirectory CreateUserDirectory(int directoryId) => throw new NotSupportedException("The host stand-in has no user directories.");
     public override IEnumerable<EnvironmentInfo> GetEnvironments() => [];
     public override IEnumerable<ServerInfo> GetServers(bool includeInactive) => [];
     public override IEnumerable<ServerRoleInfo> GetServerRoles() => [];

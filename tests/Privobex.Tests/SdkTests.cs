@@ -164,25 +164,6 @@ internal sealed class MemoryRaftItem(RaftItemType type, string name, string cont
 
 public class RaftRepositoryTests
 {
-    private sealed class MemoryRaft : RaftRepository2
-    {
-        public Dictionary<RuntimeVariableName, string?> Variables { get; } = [];
-        public List<RaftItem2> Items { get; } = [];
-        public Dictionary<string, MemoryRaft> Projects { get; } = [];
-
-        public override IReadOnlyDictionary<RuntimeVariableName, string?> GetVariables() => this.Variables;
-        public override void SetVariable(RuntimeVariableName name, string? value) => this.Variables[name] = value;
-        public override bool DeleteVariable(RuntimeVariableName name) => this.Variables.Remove(name);
-        public override IEnumerable<RaftItem2> GetRaftItems() => this.Items;
-        public override RaftRepository2 GetProjectScopedRaftRepository(string project) => this.Projects[project];
-        public override IEnumerable<string> GetProjects(bool recursive) => this.Projects.Keys;
-        public override void DeleteRaftItem(RaftItemType type, string name) => this.Items.RemoveAll(i => i.ItemType == type && i.ItemName == name);
-        public override void WriteRaftItem(RaftItemType type, string name, byte[]? content, DateTimeOffset? timestamp = null, string? userName = null)
-            => this.Items.Add(new MemoryRaftItem(type, name, Encoding.UTF8.GetString(content ?? [])));
-
-        public static IReadOnlyDictionary<RuntimeVariableName, string?> Read(TextReader reader) => ReadStandardVariableData(reader);
-    }
-
     [Fact]
     public async Task SavesZipWithStandardEntryNames()
     {
@@ -218,4 +199,23 @@ public class PrincipalTests
         Assert.Equal("Everyone", UserDirectory.EveryoneGroup.Name);
         Assert.Equal("Anonymous User", UserDirectory.AnonymousUser.DisplayName);
     }
+}
+
+internal sealed class MemoryRaft : RaftRepository2
+{
+    public Dictionary<RuntimeVariableName, string?> Variables { get; } = [];
+    public List<RaftItem2> Items { get; } = [];
+    public Dictionary<string, MemoryRaft> Projects { get; } = [];
+
+    public override IReadOnlyDictionary<RuntimeVariableName, string?> GetVariables() => this.Variables;
+    public override void SetVariable(RuntimeVariableName name, string? value) => this.Variables[name] = value;
+    public override bool DeleteVariable(RuntimeVariableName name) => this.Variables.Remove(name);
+    public override IEnumerable<RaftItem2> GetRaftItems() => this.Items;
+    public override RaftRepository2 GetProjectScopedRaftRepository(string project) => this.Projects[project];
+    public override IEnumerable<string> GetProjects(bool recursive) => this.Projects.Keys;
+    public override void DeleteRaftItem(RaftItemType type, string name) => this.Items.RemoveAll(i => i.ItemType == type && i.ItemName == name);
+    public override void WriteRaftItem(RaftItemType type, string name, byte[]? content, DateTimeOffset? timestamp = null, string? userName = null)
+        => this.Items.Add(new MemoryRaftItem(type, name, Encoding.UTF8.GetString(content ?? [])));
+
+    public static IReadOnlyDictionary<RuntimeVariableName, string?> Read(TextReader reader) => ReadStandardVariableData(reader);
 }

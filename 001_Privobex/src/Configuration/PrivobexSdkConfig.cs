@@ -180,6 +180,10 @@ public abstract class PrivobexSdkConfig
     /// <summary>Gets the task checker for the current execution context.</summary>
     /// <returns>Task checker, or null if there is none.</returns>
     public abstract Privobex.Security.ITaskChecker? GetCurrentTaskChecker();
+    /// <summary>Creates a user directory.</summary>
+    /// <param name="directoryId">The ID of the directory; 0 is the directory the host uses for its users.</param>
+    /// <returns>The user directory.</returns>
+    public abstract Privobex.Extensibility.UserDirectories.UserDirectory CreateUserDirectory(int directoryId);
     /// <summary>Gets the current BuildMaster user.</summary>
     /// <returns>The current user, or null if none.</returns>
     public abstract Privobex.Extensibility.UserDirectories.IUserDirectoryUser? GetCurrentUser();

@@ -42,6 +42,11 @@ namespace Privobex.Security
         public Extensibility.UserDirectories.IUserDirectoryUser UserInfo => this.currentUser ?? SDK.Current?.GetCurrentUser();
 
         /// <summary>
+        /// Gets the user directory the host configures as current: directory 0.
+        /// </summary>
+        public Extensibility.UserDirectories.UserDirectory CurrentUserDirectory => SDK.Current.CreateUserDirectory(0);
+
+        /// <summary>
         /// Gets the current task checker for the UserContext.
         /// </summary>
         public static ITaskChecker CurrentTaskChecker => currentTaskCheckerLazy?.Value.TaskChecker;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security;
+using System.Threading.Tasks;
 using Privobex.Extensibility.UserDirectories;
 using Privobex.Security;
 using Privobex.Web.ClientResources;
@@ -101,9 +102,9 @@ namespace Privobex.Web
             {
                 json.WriteStartObject();
                 json.WritePropertyName("searchUrl");
-                json.WriteValue(Ajax.GetUrl(new Func<string, int, int, object>(FindPrincipals)));
+                json.WriteValue(Ajax.GetUrl(new Func<string, int, int, Task<object>>(FindPrincipalsAsync)));
                 json.WritePropertyName("principalIconUrl");
-                json.WriteValue(Ajax.GetUrl(new Action<System.Web.HttpContext>(PrincipalIcon)));
+                json.WriteValue(Ajax.GetUrl(new Func<System.Web.HttpContext, Task>(PrincipalIconAsync)));
                 json.WritePropertyName("fieldSelector");
                 json.WriteValue("#" + this.hidden.ID);
                 json.WritePropertyName("allowMultiple");
@@ -122,7 +123,7 @@ namespace Privobex.Web
         }
 
         [AjaxMethod]
-        private static object FindPrincipals(string filter, int principalTypes, int directoryId)
+        private static async Task<object> FindPrincipalsAsync(string filter, int principalTypes, int directoryId)
         {
             // Searches are refused outside an authenticated user context.
             if (!UserContext.Current.IsAvailable)
@@ -141,15 +142,15 @@ namespace Privobex.Web
             IEnumerable<IUserDirectoryPrincipal> results;
             if (types == PrincipalPickerFilter.User)
             {
-                results = dir.FindUsers(filter);
+                results = await dir.FindUsersAsync(filter).ToListAsync();
             }
             else if (types == PrincipalPickerFilter.Group)
             {
-                results = dir.FindGroups(filter);
+                results = await dir.FindGroupsAsync(filter).ToListAsync();
             }
             else
             {
-                results = dir.FindPrincipals(filter);
+                results = await dir.FindPrincipalsAsync(filter).ToListAsync();
             }
 
             void includeIfMatchingFilter(IUserDirectoryPrincipal principal)
@@ -211,7 +212,7 @@ namespace Privobex.Web
 
         }
         [AjaxMethod]
-        private static void PrincipalIcon(System.Web.HttpContext context)
+        private static async Task PrincipalIconAsync(System.Web.HttpContext context)
         {
             if (!UserContext.Current.IsAvailable)
             {
@@ -226,9 +227,9 @@ namespace Privobex.Web
 
             // Groups are tried before users, so a group wins when both share a name; an unknown
             // name falls through to the user icon.
-            IUserDirectoryPrincipal principal = dir.TryGetGroup(name);
+            IUserDirectoryPrincipal principal = await dir.TryGetGroupAsync(name);
             if (principal == null)
-                principal = dir.TryGetUser(name);
+                principal = await dir.TryGetUserAsync(name);
 
             string icon;
             if (principal is IUserDirectoryGroup)
