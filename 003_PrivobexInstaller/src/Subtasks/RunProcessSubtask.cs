@@ -46,7 +46,8 @@ namespace Privobex.Installer.Subtasks
                 throw;
             }
 
-            Thread.Sleep(100);
+            // Waits until the redirected output has been read, which WaitForExit(100) does not.
+            process.WaitForExit();
 
             if (process.ExitCode != 0)
                 throw new InvalidOperationException($"{this.FileName} returned exit code {process.ExitCode}");

@@ -1,6 +1,5 @@
 using System;
 using System.ServiceProcess;
-using Privobex.Installer.Windows;
 
 namespace Privobex.Installer.Subtasks
 {

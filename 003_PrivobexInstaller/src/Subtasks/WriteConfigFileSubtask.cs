@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Privobex.Installer.Windows;
 
 namespace Privobex.Installer.Subtasks
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Privobex.Installer.Windows;
 using Microsoft.Win32;
 
 namespace Privobex.Installer.Subtasks

@@ -141,5 +141,12 @@ namespace Privobex.Installer.UI
         {
             this.TestConnectionString();
         }
+        /// <summary>
+        /// Accepts the connection string; the button is enabled only while the string is valid.
+        /// </summary>
+        private void OkButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.DialogResult = true;
+        }
     }
 }

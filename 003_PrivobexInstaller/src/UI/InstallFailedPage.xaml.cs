@@ -5,7 +5,6 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Windows;
-using Privobex.Installer.Resources;
 
 namespace Privobex.Installer.UI
 {
