@@ -4,9 +4,7 @@
 using System.Text.Json;
 using Privobex.StandIns;
 
-var options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-for (int i = 0; i + 1 < args.Length; i += 2)
-    options[args[i].TrimStart('-')] = args[i + 1];
+var options = ListenerServer.ParseOptions(args);
 
 if (!options.TryGetValue("port", out var port) || !options.TryGetValue("feeds", out var feedsPath))
 {
@@ -16,9 +14,5 @@ if (!options.TryGetValue("port", out var port) || !options.TryGetValue("feeds", 
 
 var feeds = JsonSerializer.Deserialize<List<FeedDefinition>>(File.ReadAllText(feedsPath), new JsonSerializerOptions(JsonSerializerDefaults.Web)) ?? [];
 using var server = new FeedServer(int.Parse(port), options.GetValueOrDefault("version", "1.0.0"), options.GetValueOrDefault("api-key"), options.GetValueOrDefault("user"), options.GetValueOrDefault("password"), feeds);
-server.Start();
-Console.WriteLine($"Listening on {server.Url}; press Ctrl+C to stop.");
-var stop = new TaskCompletionSource();
-Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.TrySetResult(); };
-await stop.Task;
+await server.RunUntilCanceledAsync();
 return 0;

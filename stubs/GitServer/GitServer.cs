@@ -9,60 +9,22 @@ using System.Text;
 
 namespace Privobex.StandIns;
 
-public sealed class GitServer : IDisposable
+public sealed class GitServer : ListenerServer
 {
-    private readonly HttpListener listener = new();
     private readonly string repositoriesPath;
     private readonly string userName;
     private readonly string password;
     private readonly bool dumb;
 
-    public GitServer(int port, string repositoriesPath, string userName, string password, bool dumb = false)
+    public GitServer(int port, string repositoriesPath, string userName, string password, bool dumb = false) : base(port)
     {
         this.repositoriesPath = Path.GetFullPath(repositoriesPath);
         this.userName = userName;
         this.password = password;
         this.dumb = dumb;
-        this.Url = $"http://127.0.0.1:{port}/";
-        this.listener.Prefixes.Add(this.Url);
     }
 
-    public string Url { get; }
-
-    public void Start()
-    {
-        this.listener.Start();
-        _ = Task.Run(this.ListenAsync);
-    }
-
-    public void Dispose() => this.listener.Close();
-
-    private async Task ListenAsync()
-    {
-        while (this.listener.IsListening)
-        {
-            HttpListenerContext context;
-            try
-            {
-                context = await this.listener.GetContextAsync();
-            }
-            catch (Exception) when (!this.listener.IsListening)
-            {
-                return;
-            }
-
-            try
-            {
-                await this.HandleAsync(context);
-            }
-            finally
-            {
-                context.Response.Close();
-            }
-        }
-    }
-
-    private async Task HandleAsync(HttpListenerContext context)
+    protected override async Task HandleAsync(HttpListenerContext context)
     {
         var path = context.Request.Url!.AbsolutePath;
         if (!path.EndsWith("/info/refs", StringComparison.Ordinal) || context.Request.QueryString["service"] != "git-upload-pack")
@@ -98,15 +60,7 @@ public sealed class GitServer : IDisposable
         await context.Response.OutputStream.WriteAsync(await RunGitAsync(repository, "upload-pack", "--stateless-rpc", "--advertise-refs", repository));
     }
 
-    private bool IsAuthorized(HttpListenerRequest request)
-    {
-        var authorization = request.Headers["Authorization"];
-        if (authorization == null || !authorization.StartsWith("basic ", StringComparison.OrdinalIgnoreCase))
-            return false;
-
-        var pair = Encoding.UTF8.GetString(Convert.FromBase64String(authorization[6..].Trim())).Split(':', 2);
-        return pair.Length == 2 && pair[0] == this.userName && pair[1] == this.password;
-    }
+    private bool IsAuthorized(HttpListenerRequest request) => GetBasicCredentials(request) == (this.userName, this.password);
 
     private static async Task<byte[]> RunGitAsync(string repository, params string[] arguments)
     {

@@ -2,9 +2,7 @@
 // Usage: GitServer --port <port> --repositories <directory> --user <name> --password <password> [--dumb true]
 using Privobex.StandIns;
 
-var options = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-for (int i = 0; i + 1 < args.Length; i += 2)
-    options[args[i].TrimStart('-')] = args[i + 1];
+var options = ListenerServer.ParseOptions(args);
 
 if (!options.TryGetValue("port", out var port) || !options.TryGetValue("repositories", out var repositories) || !options.TryGetValue("user", out var user) || !options.TryGetValue("password", out var password))
 {
@@ -13,9 +11,5 @@ if (!options.TryGetValue("port", out var port) || !options.TryGetValue("reposito
 }
 
 using var server = new GitServer(int.Parse(port), repositories, user, password, options.GetValueOrDefault("dumb") == "true");
-server.Start();
-Console.WriteLine($"Listening on {server.Url}; press Ctrl+C to stop.");
-var stop = new TaskCompletionSource();
-Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.TrySetResult(); };
-await stop.Task;
+await server.RunUntilCanceledAsync();
 return 0;
