@@ -69,6 +69,7 @@ public class ExecutionTests
     [InlineData("Fail-Action; Record after;", ExecutionStatus.Fault, false)]
     [InlineData("try { Fail-Action; } catch { Record after; }", ExecutionStatus.Normal, true)]
     [InlineData("with async { Fail-Action; } Record after;", ExecutionStatus.Fault, true)]
+    [InlineData("with async = t { Fail-Action; } try { await t; } catch { Record after; }", ExecutionStatus.Normal, true)]
     public async Task StatusFollowsTheStatements(string script, ExecutionStatus expected, bool continued)
     {
         var (status, log) = await RunAsync(script);

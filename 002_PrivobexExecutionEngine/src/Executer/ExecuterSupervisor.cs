@@ -54,8 +54,8 @@ internal sealed class ExecuterSupervisor
     }
 
     /// <summary>
-    /// Returns only direct children of the awaiter, optionally filtered by id ignoring case;
-    /// grandchildren are not included.
+    /// Returns only direct children of the awaiter that no await has waited for yet, optionally
+    /// filtered by id ignoring case; grandchildren are not included.
     /// </summary>
     public List<ExecuterThreadInfo> GetAwaitableThreads(ExecuterThread awaiter, string? id = null)
     {
@@ -68,7 +68,7 @@ internal sealed class ExecuterSupervisor
 
             foreach (var thread in this.threads)
             {
-                if (thread.Parent == awaiterInfo)
+                if (thread.Parent == awaiterInfo && !thread.Awaited)
                 {
                     if (id == null || string.Equals(id, thread.Id, StringComparison.OrdinalIgnoreCase))
                         completedThreads.Add(thread);

@@ -829,6 +829,9 @@ public sealed class ExecuterThread
             return;
         }
 
+        foreach (var thread in threads)
+            thread.Awaited = true;
+
         var tasks = threads.Select(t => t.Task).ToList();
 
         try

@@ -15,6 +15,11 @@ internal sealed class ExecuterThreadInfo(ExecuterThread executer, ExecuterThread
     /// Gets the running execution; null until <see cref="Start"/> is called.
     /// </summary>
     public Task<ExecutionStatus> Task { get; private set; } = null!;
+    /// <summary>
+    /// Gets or sets whether an await statement has already waited for this thread, so it is not
+    /// waited for, and its failure merged, a second time.
+    /// </summary>
+    public bool Awaited { get; set; }
 
     public void Start() => this.Task = System.Threading.Tasks.Task.Run(this.Executer.ExecuteAsync);
 }
