@@ -59,6 +59,23 @@ public sealed class VerifyEchoOperation : RemoteVerifyOperation<TagConfiguration
     }
 }
 
+/// <summary>
+/// Runs echo on the server's agent and returns its exit code.
+/// </summary>
+[ScriptAlias("Run-Echo")]
+public sealed class RunEchoOperation : ExecuteOperation
+{
+    [ScriptAlias("Text")]
+    public string? Text { get; set; }
+    [Output, ScriptAlias("ExitCode")]
+    public int ExitCode { get; set; }
+
+    public override async Task ExecuteAsync(IOperationExecutionContext context)
+    {
+        this.ExitCode = await this.ExecuteCommandLineAsync(context, new RemoteProcessStartInfo { FileName = "sh", Arguments = $"-c \"echo {this.Text}; exit 4\"" });
+    }
+}
+
 [Collection("SDK")]
 public class OperationTests
 {
@@ -126,6 +143,16 @@ public class OperationTests
         (status, _, host) = await RunAsync("Verify-Tag (Name: release, Value: 1.0);");
         Assert.Equal(ExecutionStatus.Normal, status);
         Assert.Equal(ConfigurationStatus.Normal, host.Store.Statuses[("Tag", "release")]);
+    }
+
+    [Fact]
+    public async Task CommandLineRunsOnTheAgent()
+    {
+        var (status, log, _) = await RunAsync("Run-Echo (Text: from the agent, ExitCode => $code); Log-Information exit $code;");
+
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Contains("[Information] from the agent", log);
+        Assert.Contains("[Information] exit 4", log);
     }
 
     [Fact]
