@@ -52,31 +52,10 @@ public sealed class ActionStatement : Statement
             }
         }
         // Named and out arguments share one parenthesised list after any positional arguments,
-        // separated by commas through the shared first flag.
+        // separated by commas.
         if (this.Arguments.Count > 0 || this.OutArguments.Count > 0)
         {
-            bool first = true;
-            writer.EnterCallList();
-            foreach (var arg in this.Arguments)
-            {
-                if (!first)
-                    writer.Write(',');
-                else
-                    first = false;
-
-                writer.WriteCallArgument(arg.Key, arg.Value);
-            }
-            // Out arguments always come after named arguments.
-            foreach (var arg in this.OutArguments)
-            {
-                if (!first)
-                    writer.Write(',');
-                else
-                    first = false;
-
-                writer.WriteOutArgument(arg.Key, arg.Value.ToString());
-            }
-            writer.ExitCallList();
+            writer.WriteCallArguments(this.Arguments, this.OutArguments);
         }
         else if (this.PositionalArguments.Length == 0)
         {

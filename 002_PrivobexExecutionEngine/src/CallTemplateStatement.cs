@@ -29,28 +29,7 @@ public sealed class CallTemplateStatement : Statement
         // Arguments are written comma-separated between call-list markers; with none, the
         // writer emits empty parentheses.
         if (this.Arguments.Count > 0 || this.OutArguments.Count > 0)
-        {
-            var first = true;
-            writer.EnterCallList();
-            foreach (var arg in this.Arguments)
-            {
-                if (!first)
-                    writer.Write(',');
-                else
-                    first = false;
-                writer.WriteCallArgument(arg.Key, arg.Value);
-            }
-            foreach (var arg in this.OutArguments)
-            {
-                if (!first)
-                    writer.Write(',');
-                else
-                    first = false;
-                writer.WriteOutArgument(arg.Key, arg.Value.ToString());
-            }
-
-            writer.ExitCallList();
-        }
+            writer.WriteCallArguments(this.Arguments, this.OutArguments);
         else
             writer.Write("()");
         writer.EndStatement();

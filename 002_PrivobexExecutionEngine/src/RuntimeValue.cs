@@ -47,7 +47,6 @@ public readonly struct RuntimeValue : IEquatable<RuntimeValue>
     public bool? AsBoolean() => bool.TryParse(this.AsString(), out var b) ? b : null;
     public int? AsInt32() => int.TryParse(this.AsString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var i) ? i : null;
     public IEnumerable<RuntimeValue>? AsEnumerable() => this.list;
-    public IReadOnlyList<RuntimeValue>? AsReadOnlyList() => this.list;
     public IDictionary<string, RuntimeValue>? AsDictionary() => this.map;
     internal RuntimeListValue? AsList() => this.list;
     internal RuntimeMapValue? AsMap() => this.map;

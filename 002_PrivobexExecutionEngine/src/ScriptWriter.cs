@@ -239,6 +239,36 @@ public sealed class ScriptWriter(TextWriter writer)
         this.hasBlankLine = false;
     }
 
+    /// <summary>
+    /// Writes a parenthesised argument list: the named arguments, then the out arguments, comma
+    /// separated.
+    /// </summary>
+    internal void WriteCallArguments(IReadOnlyDictionary<string, string> arguments, IReadOnlyDictionary<string, RuntimeVariableName> outArguments)
+    {
+        bool first = true;
+        this.EnterCallList();
+        foreach (var arg in arguments)
+        {
+            if (!first)
+                this.Write(',');
+            else
+                first = false;
+
+            this.WriteCallArgument(arg.Key, arg.Value);
+        }
+        // Out arguments always come after named arguments.
+        foreach (var arg in outArguments)
+        {
+            if (!first)
+                this.Write(',');
+            else
+                first = false;
+
+            this.WriteOutArgument(arg.Key, arg.Value.ToString());
+        }
+        this.ExitCallList();
+    }
+
     private void EnsureNewLine(bool indent)
     {
         // With Indent false, no line breaks or spaces are written here, and statements run

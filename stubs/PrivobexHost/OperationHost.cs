@@ -63,7 +63,7 @@ public class OperationHost(TextWriter output, string workingDirectory) : ScriptH
                 var actual = await ensure.CollectAsync(context).ConfigureAwait(false);
                 var comparison = await ensure.CompareAsync(actual, context).ConfigureAwait(false);
                 var reported = actual ?? ensure.GetConfigurationTemplate()!;
-                this.Store.Differences[(reported.ConfigurationTypeName ?? string.Empty, reported.ConfigurationKey ?? string.Empty)] = comparison.Differences;
+                this.RecordDifferences(reported, comparison);
                 if (!comparison.AreEqual)
                 {
                     foreach (var difference in comparison.Differences)
@@ -78,7 +78,7 @@ public class OperationHost(TextWriter output, string workingDirectory) : ScriptH
                 var collected = await verify.CollectAsync(context).ConfigureAwait(false);
                 var results = await verify.CompareAsync(collected!, context).ConfigureAwait(false);
                 var verified = collected ?? verify.GetConfigurationTemplate();
-                this.Store.Differences[(verified.ConfigurationTypeName ?? string.Empty, verified.ConfigurationKey ?? string.Empty)] = results.Differences;
+                this.RecordDifferences(verified, results);
                 await verify.StoreConfigurationStatusAsync(verified, results, this.Store).ConfigureAwait(false);
                 foreach (var difference in results.Differences)
                     operation.LogWarning($"Drift: {difference}");
@@ -104,6 +104,11 @@ public class OperationHost(TextWriter output, string workingDirectory) : ScriptH
             default:
                 throw new ExecutionFailureException($"{operation.GetType().Name} is not an operation the host can run.");
         }
+    }
+
+    private void RecordDifferences(PersistedConfiguration configuration, ComparisonResult comparison)
+    {
+        this.Store.Differences[(configuration.ConfigurationTypeName ?? string.Empty, configuration.ConfigurationKey ?? string.Empty)] = comparison.Differences;
     }
 
     private Type? FindOperationType(QualifiedName name)

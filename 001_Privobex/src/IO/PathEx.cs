@@ -48,14 +48,5 @@ public static class PathEx
         return string.Join(separator, segments);
     }
 
-    public static string? GetDirectoryName(string? path)
-    {
-        if (string.IsNullOrEmpty(path))
-            return null;
-
-        var index = path.TrimEnd('/', '\\').LastIndexOfAny(['/', '\\']);
-        return index < 0 ? null : index == 0 ? path[..1] : path[..index];
-    }
-
     private static bool IsRooted(string path) => path.StartsWith('/') || path.StartsWith('\\') || (path.Length >= 2 && path[1] == ':');
 }

@@ -137,9 +137,7 @@ public static class SlimBinaryFormatter
 
         if (value is ISlimSerializablePropertyContainer || type.IsDefined(typeof(SlimSerializableAttribute), true))
         {
-            var properties = value is ISlimSerializablePropertyContainer container
-                ? container.GetProperties().ToList()
-                : GetProperties(type).Select(p => new SlimSerializedProperty(p.Name, p.GetValue(value))).ToList();
+            var properties = (value is ISlimSerializablePropertyContainer container ? container.GetProperties() : GetProperties(value)).ToList();
 
             writer.Write((byte)Tag.Object);
             writer.Write(GetTypeName(type));
@@ -219,18 +217,9 @@ public static class SlimBinaryFormatter
 
                 var instance = Activator.CreateInstance(type, true)!;
                 if (instance is ISlimSerializablePropertyContainer container)
-                {
                     container.SetProperties(properties);
-                }
                 else
-                {
-                    var byName = GetProperties(type).ToDictionary(p => p.Name);
-                    foreach (var property in properties)
-                    {
-                        if (byName.TryGetValue(property.Name, out var p))
-                            p.SetValue(instance, property.Value);
-                    }
-                }
+                    SetProperties(instance, properties);
                 return instance;
             }
             case Tag.Array:
@@ -245,6 +234,27 @@ public static class SlimBinaryFormatter
             }
             default:
                 throw new InvalidDataException($"Unknown tag {tag}.");
+        }
+    }
+
+    /// <summary>
+    /// Gets the values of an object's public read-write properties, which are what is written of it.
+    /// </summary>
+    internal static IEnumerable<SlimSerializedProperty> GetProperties(object instance)
+    {
+        foreach (var property in GetProperties(instance.GetType()))
+            yield return new SlimSerializedProperty(property.Name, property.GetValue(instance));
+    }
+    /// <summary>
+    /// Sets an object's public read-write properties from the values read; others are ignored.
+    /// </summary>
+    internal static void SetProperties(object instance, IEnumerable<SlimSerializedProperty> properties)
+    {
+        var byName = GetProperties(instance.GetType()).ToDictionary(p => p.Name);
+        foreach (var property in properties)
+        {
+            if (byName.TryGetValue(property.Name, out var p))
+                p.SetValue(instance, property.Value);
         }
     }
 

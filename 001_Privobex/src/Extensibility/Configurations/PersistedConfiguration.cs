@@ -49,7 +49,7 @@ public abstract class PersistedConfiguration
             if (desired == null)
                 continue;
 
-            var actual = other != null && otherExists ? property.GetValue(other) : null;
+            var actual = otherExists ? property.GetValue(other) : null;
             if (!otherExists || !AreEqual(desired, actual))
                 differences.Add(new Difference(property.Name, desired, actual));
         }

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Reflection;
 using Privobex.Agents;
 using Privobex.Diagnostics;
 using Privobex.IO;
@@ -78,26 +77,11 @@ public abstract class Operation : ILogSink
     /// Gets the values of the operation's public read-write properties, which are what travels with
     /// it to an agent.
     /// </summary>
-    protected internal IEnumerable<SlimSerializedProperty> GetProperties()
-    {
-        foreach (var property in GetSerializableProperties(this.GetType()))
-            yield return new SlimSerializedProperty(property.Name, property.GetValue(this));
-    }
+    protected internal IEnumerable<SlimSerializedProperty> GetProperties() => SlimBinaryFormatter.GetProperties(this);
     protected internal void SetProperties(IEnumerable<SlimSerializedProperty> properties)
     {
         ArgumentNullException.ThrowIfNull(properties);
-        var byName = GetSerializableProperties(this.GetType()).ToDictionary(p => p.Name);
-        foreach (var property in properties)
-        {
-            if (byName.TryGetValue(property.Name, out var p))
-                p.SetValue(this, property.Value);
-        }
-    }
-
-    private static IEnumerable<PropertyInfo> GetSerializableProperties(Type type)
-    {
-        return type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-            .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0);
+        SlimBinaryFormatter.SetProperties(this, properties);
     }
 
     /// <summary>

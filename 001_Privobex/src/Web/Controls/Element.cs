@@ -22,17 +22,11 @@ public class Element : SimpleControl
     /// Gets or sets text written, escaped, before the child controls.
     /// </summary>
     public string? InnerText { get; set; }
-    /// <summary>
-    /// Gets or sets whether the ID is written.
-    /// </summary>
-    public bool RenderId { get; set; }
 
     protected override void WriteHtml(SlimHtmlTextWriter writer)
     {
         writer.Write('<');
         writer.Write(this.TagName);
-        if (this.RenderId)
-            writer.WriteAttribute("id", this.ID);
         writer.WriteAttribute("class", this.Class);
         writer.WriteAttribute("style", this.Style);
         foreach (var attribute in this.Attributes)

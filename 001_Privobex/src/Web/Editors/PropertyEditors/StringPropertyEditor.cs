@@ -33,7 +33,6 @@ public class StringPropertyEditor(PropertyInfo property) : PropertyEditor(proper
         {
             AhTextArea t => t.Value,
             AhPasswordInput p => p.PasswordValue,
-            AhTextInput i => i.Value,
             _ => null
         };
         set
@@ -42,7 +41,6 @@ public class StringPropertyEditor(PropertyInfo property) : PropertyEditor(proper
             {
                 case AhTextArea t: t.Value = value; break;
                 case AhPasswordInput p: p.PasswordValue = value; break;
-                case AhTextInput i: i.Value = value; break;
             }
         }
     }
