@@ -258,6 +258,28 @@ public class VariableTemplateInputTests
         Assert.Equal("y", PostBack(text, n => new() { [n[0]] = "y" }));
         Assert.Equal("s3", PostBack(text with { Sensitive = true }, n => new() { [n[0]] = "s3" }));
     }
+
+    private sealed class ReleaseList : DynamicListVariableType
+    {
+        public override RichDescription GetDescription() => new("Releases");
+        public override IAsyncEnumerable<string> EnumerateListValuesAsync(VariableTemplateContext context) => new[] { $"{context.ApplicationId}.{context.ReleaseId}", "latest" }.ToAsyncEnumerable();
+    }
+
+    [Fact]
+    public async Task DynamicListLoadsItsOptionsWithTheTemplateContext()
+    {
+        var context = new VariableTemplateContext(7, 3);
+        var template = new Template("Release", new ReleaseList(), "latest");
+        var input = template.Type.CreateInput(template, context);
+        var select = input.Controls.OfType<SlimFormField>().Single().Controls.OfType<Select2>().Single();
+        Assert.Equal(["7.3", "latest"], await select.GetOptionsAsync!(null, null).Select(o => o.Value).ToArrayAsync());
+        Assert.Equal("latest", input.Value);
+        Assert.Equal((7, null), (((ICredentialResolutionContext)context).ApplicationId, ((ICredentialResolutionContext)context).EnvironmentId));
+
+        Assert.Equal((false, true), (template.Type.IsBasicType, VariableTemplateType.List.IsBasicType));
+        Assert.Equal(["Checkbox", "Text", "List", "Constant"], new[] { VariableTemplateType.Checkbox, VariableTemplateType.Text, VariableTemplateType.List, VariableTemplateType.Constant }.Select(t => t.GetDescription().ToString()));
+        Assert.Equal("1 &lt; 2", Html.Render(template.Type.CreateRenderer("1 < 2", context)));
+    }
 }
 
 [Collection("SDK")]

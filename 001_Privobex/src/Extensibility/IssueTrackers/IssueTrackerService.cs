@@ -44,9 +44,9 @@ namespace Privobex.Extensibility.IssueTrackers
         protected virtual Task<ValidationResults> ValidateProjectAsync(TCredential credentials, string projectName, CancellationToken cancellationToken)
             => Task.FromResult(new ValidationResults(true));
         /// <summary>
-        /// By default defers to the base credential check and drops the cancellation token.
+        /// By default defers to the base credential check.
         /// </summary>
-        protected virtual ValueTask<ValidationResults> ValidateCredentialsAsync(TCredential credentials, CancellationToken cancellationToken = default) => base.ValidateCredentialsAsync(credentials);
+        protected virtual ValueTask<ValidationResults> ValidateCredentialsAsync(TCredential credentials, CancellationToken cancellationToken = default) => base.ValidateCredentialsAsync(credentials, cancellationToken);
         /// <summary>
         /// By default a tracker has no namespaces and yields an empty sequence.
         /// </summary>
