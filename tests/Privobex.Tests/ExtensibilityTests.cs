@@ -332,7 +332,7 @@ public class ResourceMonitorTests
         public override RichDescription GetDescription() => new("hash " + this.Hash);
     }
 
-    private sealed class FolderMonitor : ResourceMonitor<HashState, FolderResource>
+    public sealed class FolderMonitor : ResourceMonitor<HashState, FolderResource>
     {
         public Dictionary<string, string> Hashes { get; } = [];
         public override RichDescription GetDescription() => new("folder monitor");

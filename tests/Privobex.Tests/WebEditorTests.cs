@@ -4,14 +4,11 @@ using System.Reflection;
 using System.Security;
 using System.Text.RegularExpressions;
 using Privobex.Documentation;
-using Privobex.ExecutionEngine.Variables;
 using Privobex.Extensibility;
 using Privobex.Extensibility.Credentials;
 using Privobex.Extensibility.FileSystems;
 using Privobex.Extensibility.IssueSources;
-using Privobex.Extensibility.IssueTrackers;
 using Privobex.Extensibility.PromotionRequirements;
-using Privobex.Extensibility.ResourceMonitors;
 using Privobex.Extensibility.SecureResources;
 using Privobex.Extensibility.UserDirectories;
 using Privobex.Extensibility.VariableTemplates;
@@ -136,34 +133,11 @@ public class TypedEditorTests
         public override RichDescription GetDescription() => new(this.Query);
     }
 
-    private sealed class TestIssueTrackerProject : IssueTrackerProject
-    {
-        public override Type[] CompatibleCredentials => [];
-        public override RichDescription GetDescription() => new();
-        public override Task<IssuesQueryFilter> CreateQueryFilterAsync(IVariableEvaluationContext context) => throw new NotSupportedException();
-        public override IAsyncEnumerable<IssueTrackerVersion> EnumerateVersionsAsync(ICredentialResolutionContext context, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public override Task EnsureVersionAsync(IssueTrackerVersion version, ICredentialResolutionContext context, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public override IAsyncEnumerable<IssueTrackerIssue> EnumerateIssuesAsync(IIssuesEnumerationContext context, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-        public override Task TransitionIssuesAsync(string fromStatus, string toStatus, string? comment, IIssuesEnumerationContext context, CancellationToken cancellationToken = default) => throw new NotSupportedException();
-    }
-
     private sealed class TestPromotionRequirement : PromotionRequirement
     {
         [Persistent]
         public int Approvals { get; set; }
         public override Task<PromotionRequirementStatus> GetStatusAsync(PromotionContext context) => throw new NotSupportedException();
-        public override RichDescription GetDescription() => new();
-    }
-
-    private sealed class TestState : ResourceMonitorState
-    {
-        public override RichDescription GetDescription() => new();
-        public override bool Equals(ResourceMonitorState? other) => ReferenceEquals(this, other);
-        public override int GetHashCode() => 0;
-    }
-    private sealed class TestMonitor : ResourceMonitor<TestState, GenericGitRepository>
-    {
-        public override Task<IReadOnlyDictionary<string, ResourceMonitorState>> GetCurrentStatesAsync(IResourceMonitorContext context, CancellationToken cancellationToken) => throw new NotSupportedException();
         public override RichDescription GetDescription() => new();
     }
 
@@ -181,7 +155,7 @@ public class TypedEditorTests
             (t => SecureResourceEditor.GetEditor(t, () => "cred"), typeof(GenericGitRepository)),
             (t => FileSystemEditor.GetEditor(t), typeof(TestFileSystem)),
             (t => IssueSourceEditor.GetEditor(t, () => "res"), typeof(TestIssueSource)),
-            (t => IssueTrackerProjectEditor.GetEditor(t), typeof(TestIssueTrackerProject)),
+            (t => IssueTrackerProjectEditor.GetEditor(t), typeof(TrackerProject)),
             (t => PromotionRequirementEditor.GetEditor(t), typeof(TestPromotionRequirement)),
             (t => RaftRepository2Editor.GetEditor(t, 3), typeof(MemoryRaft)),
             (t => UserDirectoryEditor.GetEditor(t), typeof(TestUserDirectory)),
@@ -196,8 +170,8 @@ public class TypedEditorTests
         }
 
         Assert.IsType<PrivateKeyCredentialsEditor>(CredentialsEditor.GetEditor(typeof(PrivateKeyCredentials)));
-        Assert.NotNull(ResourceMonitorEditor.GetEditor(typeof(TestMonitor), typeof(GenericGitRepository)).EditorControl);
-        Assert.Throws<ArgumentException>(() => ResourceMonitorEditor.GetEditor(typeof(TestMonitor), typeof(SecureResource)));
+        Assert.NotNull(ResourceMonitorEditor.GetEditor(typeof(ResourceMonitorTests.FolderMonitor), typeof(ResourceMonitorTests.FolderResource)).EditorControl);
+        Assert.Throws<ArgumentException>(() => ResourceMonitorEditor.GetEditor(typeof(ResourceMonitorTests.FolderMonitor), typeof(SecureResource)));
 
         var secureResource = SecureResourceEditor.GetEditor(typeof(GenericGitRepository), () => "Deploy");
         var repository = new GenericGitRepository();
