@@ -91,7 +91,22 @@ public class ParserErrorAndRoundTripTests
 
         var unclosed = Compiler.CompileText("if $a\n{\n    warn;\n");
         Assert.Null(unclosed.Script);
-        Assert.Contains(unclosed.Errors, e => e.Message.Contains("End of file"));
+        Assert.Contains(unclosed.Errors, e => e.Message.Contains("End of file") && e.LineNumber == 3);
+        Assert.Equal(2, Assert.Single(Compiler.CompileText("set $a = 1;\nif $a == 1 {").Errors).LineNumber);
+    }
+
+    [Theory]
+    [InlineData("set $a = 1;\nif $a == {\n}")]
+    [InlineData("set $a = 1;\nforeach $x @(1, 2) { }")]
+    [InlineData("set $a = 1;\nGreet x (Greeting => notavar);")]
+    [InlineData("set $a = 1;\nGreet (Times: 1, Times: 2);")]
+    [InlineData("set $a = 1;\ncall T (x: 1, x: 2);")]
+    public void MalformedStatementIsReportedAtItsLine(string text)
+    {
+        var result = Compiler.CompileText(text);
+
+        Assert.Null(result.Script);
+        Assert.Equal(2, Assert.Single(result.Errors).LineNumber);
     }
 
     [Fact]
@@ -126,6 +141,7 @@ public class ParserErrorAndRoundTripTests
             for server web01 { foreach role in @roles { break; } }
             template T<$x = default, out $y> { return; }
             call T(x: 1);
+            Greet;
             log-warning careful;
             """).Script!;
 

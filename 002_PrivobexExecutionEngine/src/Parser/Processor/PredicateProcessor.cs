@@ -123,9 +123,19 @@ internal sealed class PredicateProcessor
         return this.resultStack.Pop();
     }
 
+    /// <summary>
+    /// A malformed condition is reported as a parse error at the last token read.
+    /// </summary>
     public static Predicate ReadPredicate(TokenReader reader)
     {
-        return new PredicateProcessor(reader).ReadPredicate2();
+        try
+        {
+            return new PredicateProcessor(reader).ReadPredicate2();
+        }
+        catch (InvalidOperationException)
+        {
+            throw new ScriptProcessorException("Invalid condition.", reader.LastToken);
+        }
     }
 
     /// <summary>

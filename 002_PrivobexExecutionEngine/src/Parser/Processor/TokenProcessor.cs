@@ -97,10 +97,10 @@ public sealed class TokenProcessor
             next = this.reader.Read();
         }
 
-        // A null token means end of input. That is an error only for nested blocks. The top-level
-        // call passes false so the document may end without a closing '}'.
+        // A null token means end of input. That is an error only for nested blocks, reported at the
+        // last token read. The top-level call passes false so the document may end without a '}'.
         if (next == null && requiresEndBlock)
-            throw new ScriptProcessorException("End of file reached inside block.");
+            throw new ScriptProcessorException("End of file reached inside block.", this.reader.LastToken);
 
         return new ScopedStatementBlock(statements, templates);
     }
@@ -337,7 +337,7 @@ public sealed class TokenProcessor
         {
             // The ';' is left for ProcessBlock, which uses it to allow the next statement.
             this.reader.Unread(p);
-            return new ActionStatement(actionName, null, [defaultValue]);
+            return new ActionStatement(actionName, null, defaultValue == null ? null : new[] { defaultValue });
         }
 
         Dictionary<string, string>? arguments = new(StringComparer.OrdinalIgnoreCase);
@@ -357,13 +357,9 @@ public sealed class TokenProcessor
             Ensure(value, "Expected argument value.", TokenType.String);
 
             // A ':' separator takes the value as a literal. The other separator form ("=>") takes
-            // a variable name, parsed by RuntimeVariableName.Parse. Repeating an argument name
-            // makes Dictionary.Add throw an ArgumentException, and that exception is not a
-            // ScriptProcessorException.
-            if (def.Text == ":")
-                arguments.Add(GetStringReference(name.Text), value.Text);
-            else
-                argumentValues.Add(GetStringReference(name.Text), RuntimeVariableName.Parse(value.Text));
+            // a variable name. A bad variable name or a repeated argument name is a parse error.
+            if (!(def.Text == ":" ? arguments.TryAdd(GetStringReference(name.Text), value.Text) : argumentValues.TryAdd(GetStringReference(name.Text), ParseVariableName(value))))
+                throw new ScriptProcessorException($"Argument \"{name.Text}\" was already specified.", name);
 
             var sep = this.reader.Read();
             Ensure(sep, "Expected , or )", TokenType.ArgumentSeparator, TokenType.EndActionArgumentList);
@@ -418,10 +414,8 @@ public sealed class TokenProcessor
             Ensure(value, "Expected argument value.", TokenType.String);
 
             // Unlike ProcessAction, these names are not passed through GetStringReference.
-            if (def.Text == ":")
-                arguments.Add(name.Text, value.Text);
-            else
-                argumentNames.Add(name.Text, RuntimeVariableName.Parse(value.Text));
+            if (!(def.Text == ":" ? arguments.TryAdd(name.Text, value.Text) : argumentNames.TryAdd(name.Text, ParseVariableName(value))))
+                throw new ScriptProcessorException($"Argument \"{name.Text}\" was already specified.", name);
 
             var sep = this.reader.Read();
             Ensure(sep, "Expected , or )", TokenType.ArgumentSeparator, TokenType.EndCallTemplateArgumentList);
@@ -514,8 +508,8 @@ public sealed class TokenProcessor
         Ensure(name1, "Expected variable name or context type.", TokenType.VariableName, TokenType.String);
 
         var t = this.reader.Read();
-        if (t == null || (t.Type != TokenType.Keyword && t.Text != "in"))
-            throw new InvalidOperationException("Expected \"in\".");
+        if (t == null || t.Type != TokenType.Keyword || t.Text != "in")
+            throw new ScriptProcessorException("Expected \"in\".", t ?? name1);
 
         var valuesToken = this.reader.Read();
         Ensure(valuesToken, "Expected iteration expression.", TokenType.String, TokenType.VariableName);
@@ -817,6 +811,7 @@ public sealed class TokenProcessor
         if (!types.Contains(token.Type))
             throw new ScriptProcessorException(message, token);
     }
+    private static RuntimeVariableName ParseVariableName(Token value) => RuntimeVariableName.TryParse(value.Text) ?? throw new ScriptProcessorException($"Invalid variable name: {value.Text}", value);
     private void LogWarning(string message, Token? token = null) => this.Log(ScriptErrorLevel.Warning, message, token);
     private void LogError(string message, Token? token = null) => this.Log(ScriptErrorLevel.Error, message, token);
     private void Log(ScriptErrorLevel level, string message, Token? token)

@@ -47,6 +47,8 @@ public sealed partial class TokenReader : IDisposable
     public IList<Token> PreviousComments => this.lastComments;
     public IList<Token> HeaderComments => this.headerComments;
 
+    internal Token? LastToken { get; private set; }
+
     public Token? Read() => this.Read(false);
     /// <summary>
     /// With errorIfEnd, end of input throws InvalidOperationException instead of returning null.
@@ -61,6 +63,7 @@ public sealed partial class TokenReader : IDisposable
         if (nextToken == null && errorIfEnd)
             throw new InvalidOperationException("End of file reached.");
 
+        this.LastToken = nextToken ?? this.LastToken;
         return nextToken;
     }
 
