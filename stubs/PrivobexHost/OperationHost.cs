@@ -1,32 +1,39 @@
 // Stand-in for the product server's operation runner: it finds the operation class of an action in
 // the loaded extension assemblies, sets its properties from the arguments, runs it against the
-// local agent stand-in the way the server runs each kind of operation, and prints its log.
+// local agent stand-in the way the server runs each kind of operation, and prints its log. It also
+// evaluates the extensions' variable functions, found by alias, through the SDK's property mapper.
 using System.Reflection;
 using Privobex.Diagnostics;
 using Privobex.ExecutionEngine;
 using Privobex.ExecutionEngine.Executer;
+using Privobex.ExecutionEngine.Variables;
 using Privobex.Extensibility;
 using Privobex.Extensibility.Agents;
 using Privobex.Extensibility.Configurations;
 using Privobex.Extensibility.Operations;
+using Privobex.Extensibility.VariableFunctions;
 
 namespace Privobex.Host;
 
 public class OperationHost(TextWriter output, string workingDirectory) : ScriptHost(output)
 {
     private readonly List<Type> operationTypes = [];
+    private readonly List<Type> functionTypes = [];
     private readonly HostPropertyMapper mapper = new();
 
     public LocalAgent Agent { get; } = new(workingDirectory);
     public HostConfigurationStore Store { get; } = new();
 
     /// <summary>
-    /// Makes the operations of an extension assembly available to scripts.
+    /// Makes the operations and variable functions of an extension assembly available to scripts.
     /// </summary>
     public void LoadExtension(Assembly assembly)
     {
         this.operationTypes.AddRange(assembly.GetTypes().Where(t => typeof(Operation).IsAssignableFrom(t) && !t.IsAbstract && t.IsDefined(typeof(ScriptAliasAttribute))));
+        this.functionTypes.AddRange(assembly.GetTypes().Where(t => typeof(VariableFunction).IsAssignableFrom(t) && !t.IsAbstract && t.IsDefined(typeof(ScriptAliasAttribute))));
     }
+
+    public override IVariableEvaluationContext GetVariableEvaluationContext(IExecuterContext? context) => new FunctionContext(this.functionTypes, context);
 
     public override async Task<ActionExecutionResult> ExecuteActionAsync(ActionStatement actionStatement, IExecuterContext context)
     {
@@ -116,6 +123,36 @@ public class OperationHost(TextWriter output, string workingDirectory) : ScriptH
         return this.operationTypes.FirstOrDefault(t =>
             t.GetCustomAttributes<ScriptAliasAttribute>().Any(a => string.Equals(a.Alias, name.Name, StringComparison.OrdinalIgnoreCase))
             && (name.Namespace == null || string.Equals(ScriptNamespaceAttribute.GetScriptNamespace(t), name.Namespace, StringComparison.OrdinalIgnoreCase)));
+    }
+
+    /// <summary>
+    /// A function call creates the extension's function, and the SDK's mapper sets its arguments and
+    /// evaluates it; a missing or bad argument is a script error that names the function.
+    /// </summary>
+    private sealed class FunctionContext(List<Type> functionTypes, IExecuterContext? context) : HostVariableContext(context), IVariableFunctionContext
+    {
+        public CancellationToken CancellationToken => context?.CancellationToken ?? default;
+        public int? ProjectId => null;
+        public int? EnvironmentId => null;
+        public int? ExecutionId => null;
+        public int? ServerId => null;
+        public int? ServerRoleId => null;
+
+        public override Task<RuntimeValue?> TryEvaluateFunctionAsync(RuntimeVariableName functionName, IList<RuntimeValue> arguments)
+        {
+            var type = functionTypes.FirstOrDefault(t => t.GetCustomAttributes<ScriptAliasAttribute>().Any(a => string.Equals(a.Alias, functionName.Name, StringComparison.OrdinalIgnoreCase)));
+            if (type == null)
+                return base.TryEvaluateFunctionAsync(functionName, arguments);
+
+            try
+            {
+                return Task.FromResult<RuntimeValue?>(VariableFunctionPropertyMapper.SetProperties((VariableFunction)Activator.CreateInstance(type)!, arguments, this));
+            }
+            catch (Exception ex)
+            {
+                throw new VariableEvaluationException($"{functionName}: {ex.Message}");
+            }
+        }
     }
 
     private sealed class OperationContext(Agent agent, string workingDirectory, CancellationToken cancellationToken) : IOperationExecutionContext, IOperationCollectionContext

@@ -26,14 +26,21 @@ for (int i = 1; i < args.Length; i += 2)
 PrivobexSdkConfig.Initialize(HostSdkConfig.Load(vault));
 
 var workingDirectory = Directory.CreateTempSubdirectory("privobex-host-").FullName;
-var host = new OperationHost(Console.Out, workingDirectory);
-foreach (var extension in extensions)
-    host.LoadExtension(Assembly.LoadFrom(extension));
+try
+{
+    var host = new OperationHost(Console.Out, workingDirectory);
+    foreach (var extension in extensions)
+        host.LoadExtension(Assembly.LoadFrom(extension));
 
-var script = host.Compile(File.ReadAllText(args[0]));
-if (script == null)
-    return 2;
+    var script = host.Compile(File.ReadAllText(args[0]));
+    if (script == null)
+        return 2;
 
-var status = await host.ExecuteAsync(script);
-Console.WriteLine($"Status: {status}");
-return status >= ExecutionStatus.Error ? 1 : 0;
+    var status = await host.ExecuteAsync(script);
+    Console.WriteLine($"Status: {status}");
+    return status >= ExecutionStatus.Error ? 1 : 0;
+}
+finally
+{
+    Directory.Delete(workingDirectory, true);
+}

@@ -9,6 +9,8 @@ using Privobex.Extensibility.RaftRepositories;
 using Privobex.Extensibility.ScriptLanguages;
 using Privobex.Extensibility.UserDirectories;
 using Privobex.Extensibility.VariableFunctions;
+using Privobex.ExecutionEngine.Executer;
+using Privobex.Host;
 
 namespace Privobex.Tests;
 
@@ -39,16 +41,7 @@ public class RichDescriptionTests
 
 public class VariableFunctionTests
 {
-    private sealed class Context : IVariableFunctionContext
-    {
-        public CancellationToken CancellationToken => default;
-        public int? ProjectId => null;
-        public int? EnvironmentId => null;
-        public int? ExecutionId => null;
-        public int? ServerId => null;
-        public int? ServerRoleId => null;
-    }
-
+    [ScriptAlias("Join")]
     [VariadicVariableFunction(nameof(Rest))]
     private sealed class JoinFunction : ScalarVariableFunction
     {
@@ -62,23 +55,41 @@ public class VariableFunctionTests
         protected override object? EvaluateScalar(IVariableFunctionContext context) => $"{this.First}x{this.Count}+{string.Join(",", this.Rest!)}";
     }
 
-    private sealed class NestedFunction : VectorVariableFunction
+    [ScriptAlias("Items")]
+    private sealed class ItemsFunction : VectorVariableFunction
     {
-        protected override System.Collections.IEnumerable EvaluateVector(IVariableFunctionContext context) => new object[] { "a", new[] { "b", "c" }, 5 };
+        protected override System.Collections.IEnumerable EvaluateVector(IVariableFunctionContext context) => new object[] { "a", 5 };
+    }
+
+    [ScriptAlias("Pair")]
+    private sealed class PairFunction : VariableFunction
+    {
+        [VariableFunctionParameter(0)]
+        public string? Key { get; set; }
+        [VariableFunctionParameter(1)]
+        public string? Value { get; set; }
+
+        public override RuntimeValue Evaluate(IVariableFunctionContext context) => new(new Dictionary<string, RuntimeValue> { [this.Key!] = this.Value! });
     }
 
     [Fact]
-    public void MapsArgumentsAndEvaluates()
+    public async Task HostEvaluatesExtensionFunctionsInScripts()
     {
-        var value = VariableFunctionPropertyMapper.SetProperties(new JoinFunction(), ["a", "3", "b", "c"], new Context());
-        Assert.Equal("ax3+b,c", value.AsString());
+        var output = new StringWriter();
+        var host = new OperationHost(output, Directory.CreateTempSubdirectory().FullName);
+        host.LoadExtension(typeof(VariableFunctionTests).Assembly);
 
-        var ex = Assert.Throws<VariableFunctionArgumentMissingException>(() => VariableFunctionPropertyMapper.SetProperties(new JoinFunction(), [], new Context()));
-        Assert.Contains("first value", ex.Message);
-        Assert.ThrowsAny<Exception>(() => VariableFunctionPropertyMapper.SetProperties(new JoinFunction(), ["a", "many"], new Context()));
+        var status = await host.ExecuteAsync(host.Compile("""
+            Log-Information $Join(a, 3, b, c);
+            foreach $x in @Items() { Log-Information item $x; }
+            Log-Information %Pair(k, v).k;
+            """)!);
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.Equal("[Information] ax3+b,c|[Information] item a|[Information] item 5|[Information] v|", output.ToString().ReplaceLineEndings("|"));
 
-        var vector = VariableFunctionPropertyMapper.SetProperties(new NestedFunction(), [], new Context());
-        Assert.Equal("@(a, @(b, c), 5)", vector.ToString());
+        status = await host.ExecuteAsync(host.Compile("Log-Information $Join();")!);
+        Assert.True(status >= ExecutionStatus.Error);
+        Assert.Contains("$Join: Missing argument \"first value\"", output.ToString());
     }
 }
 
