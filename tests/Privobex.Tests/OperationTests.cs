@@ -10,12 +10,37 @@ using Privobex.Serialization;
 namespace Privobex.Tests;
 
 [ScriptAlias("Tag")]
-public sealed class TagConfiguration : PersistedConfiguration
+public sealed class TagConfiguration : PersistedConfiguration, IExistential
 {
     [Persistent, ConfigurationKey, ScriptAlias("Name")]
     public string? Name { get; set; }
     [Persistent, ScriptAlias("Value")]
     public string? Value { get; set; }
+    [Persistent, ScriptAlias("Exists")]
+    public bool Exists { get; set; } = true;
+}
+
+/// <summary>
+/// Ensures a file named for the tag in the working directory holds its value, or is absent.
+/// </summary>
+[ScriptAlias("Ensure-Tag")]
+public sealed class EnsureTagOperation : EnsureOperation<TagConfiguration>
+{
+    public override Task<PersistedConfiguration?> CollectAsync(IOperationCollectionContext context)
+    {
+        var path = Path.Combine(context.WorkingDirectory, this.Template.Name!);
+        return Task.FromResult<PersistedConfiguration?>(new TagConfiguration { Name = this.Template.Name, Exists = File.Exists(path), Value = File.Exists(path) ? File.ReadAllText(path) : null });
+    }
+
+    public override Task ConfigureAsync(IOperationExecutionContext context)
+    {
+        var path = Path.Combine(context.WorkingDirectory, this.Template.Name!);
+        if (this.Template.Exists)
+            File.WriteAllText(path, this.Template.Value);
+        else
+            File.Delete(path);
+        return Task.CompletedTask;
+    }
 }
 
 /// <summary>
@@ -118,6 +143,13 @@ public class OperationTests
         Assert.Equal(ConfigurationStatus.InEffect, host.Store.Statuses[("File", "a.txt")]);
         Assert.Empty(host.Store.Differences[("File", "a.txt")]);
         Assert.DoesNotContain("Writing", log);
+
+        (_, log, host) = await RunAsync("Ensure-Tag (Name: a.txt, Value: old, Exists: false);", directory);
+        Assert.Contains("Drift: Exists: expected \"False\", actual \"True\"", log);
+        Assert.False(File.Exists(Path.Combine(directory, "a.txt")));
+        (_, log, host) = await RunAsync("Ensure-Tag (Name: a.txt, Value: old, Exists: false);", directory);
+        Assert.DoesNotContain("Drift", log);
+        Assert.Equal(ConfigurationStatus.InEffect, host.Store.Statuses[("Tag", "a.txt")]);
     }
 
     [Fact]

@@ -165,6 +165,12 @@ public class GitServerTests
         Assert.Equal(Git(repository, "rev-parse", "main"), main.Target.ToString());
         Assert.Equal($"main => {Git(repository, "rev-parse", "--short=7", "main")}", main.ToString());
 
+        // With HEAD not advertised, the first ref is a branch and carries git's capabilities.
+        Git(root, "init", "-q", "--bare", "-b", "missing", "bare");
+        Git(repository, "push", "-q", Path.Combine(root, "bare"), "feature:refs/heads/develop");
+        var develop = await new GenericGitRepository { RepositoryUrl = server.Url + "bare", CredentialName = "GitLogin" }.GetRemoteBranchesAsync(context).ToListAsync();
+        Assert.Equal("develop", Assert.Single(develop).Name);
+
         var wrongType = new GenericGitRepository { RepositoryUrl = dumb.Url + "app", CredentialName = "GitLogin" };
         var log = new List<string>();
         wrongType.MessageLogged += (_, e) => log.Add(e.Message);

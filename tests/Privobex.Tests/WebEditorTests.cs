@@ -71,7 +71,7 @@ public class ExtensionEditorTests
     public void RendersFieldsAndReadsPostedValuesBack()
     {
         var editor = CredentialsEditor.GetEditor(typeof(EditorTestCredentials));
-        editor.BindToInstance(new EditorTestCredentials { Host = "h1", Secret = AH.CreateSecureString("old"), Enabled = true, Port = 22, Mode = DeployMode.Careful, Tags = ["a", "b"], Color = "red", Hidden = "x" });
+        editor.BindToInstance(new EditorTestCredentials { Host = "h1", Secret = AH.CreateSecureString("old"), Enabled = true, Port = 22, Mode = DeployMode.Careful, Tags = ["a", "b"], Color = "purple", Hidden = "x" });
 
         var html = Html.Render(editor.EditorControl);
         Assert.Contains("data-category=\"Connection\"", html);
@@ -83,7 +83,8 @@ public class ExtensionEditorTests
         Assert.Contains(">22</textarea>", html);
         Assert.Contains("<option value=\"1\" selected>Careful mode</option>", html);
         Assert.Contains(">a\nb</textarea>", html);
-        Assert.Contains("<option value=\"red\" selected>red</option>", html);
+        Assert.Contains("<option value=\"red\">red</option>", html);
+        Assert.Contains("<option value=\"purple\" selected>purple</option>", html);
         Assert.Contains("Where to connect", html);
 
         var names = Html.Names(html);

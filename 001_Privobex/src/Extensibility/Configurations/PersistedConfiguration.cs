@@ -37,12 +37,15 @@ public abstract class PersistedConfiguration
     /// <summary>
     /// Compares this configuration, as desired, with the actual one, property by property. When
     /// there is no actual configuration, or it does not exist, every desired value is a difference;
-    /// a property left null in the template is not compared.
+    /// a property left null in the template is not compared. A template that must not exist differs
+    /// only in Exists, and only from an actual configuration that exists.
     /// </summary>
     public virtual Task<ComparisonResult> CompareAsync(PersistedConfiguration? other, IOperationCollectionContext context)
     {
         var differences = new List<Difference>();
         var otherExists = other != null && (other is not IExistential e || e.Exists);
+        if (this is IExistential { Exists: false })
+            return Task.FromResult(otherExists ? new ComparisonResult([new Difference(nameof(IExistential.Exists), false, true)]) : ComparisonResult.Identical);
         foreach (var property in this.GetType().GetPersistentProperties(true))
         {
             var desired = property.GetValue(this);

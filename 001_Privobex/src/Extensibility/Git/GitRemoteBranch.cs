@@ -47,8 +47,11 @@ public sealed class GitRemoteBranch
         if (line.Length < 40)
             return false;
 
-        // Only space bytes are trimmed, at both ends of the text after the id.
-        var refNameBytes = line[40..].Trim((byte)' ');
+        // Only space bytes are trimmed, at both ends of the text after the id, and the capability
+        // list that follows a NUL byte on the first advertised ref is cut off.
+        var refNameBytes = line[40..];
+        var nul = refNameBytes.IndexOf((byte)0);
+        refNameBytes = (nul >= 0 ? refNameBytes[..nul] : refNameBytes).Trim((byte)' ');
 
         // Refs outside refs/heads/, such as tags, are rejected before the id is parsed.
         if (!refNameBytes.StartsWith(BranchPrefix))

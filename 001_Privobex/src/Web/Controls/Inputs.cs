@@ -222,6 +222,18 @@ public sealed class Select2 : Select
         this.SelectedValue = values.FirstOrDefault();
     }
 
+    /// <summary>
+    /// A selected value that is not among the options is written as an option too, so the form
+    /// posts back the value it was given.
+    /// </summary>
+    protected override void WriteHtml(SlimHtmlTextWriter writer)
+    {
+        var values = this.AllowMultiple ? this.SelectedValues ?? [] : new[] { this.SelectedValue };
+        var options = this.Controls.OfType<Option>().Select(o => o.Value).ToHashSet();
+        this.Controls.AddRange(values.Where(v => !string.IsNullOrEmpty(v) && !options.Contains(v)).Select(v => new Option(v!, v!)));
+        base.WriteHtml(writer);
+    }
+
     protected override void WriteSelectAttributes(SlimHtmlTextWriter writer)
     {
         if (this.AllowMultiple)
