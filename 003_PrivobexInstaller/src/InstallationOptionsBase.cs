@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using Privobex.UPack;
 
@@ -23,10 +24,11 @@ namespace Privobex.Installer
         public bool Upgrade { get; set; }
 
         /// <summary>
-        /// Gets or sets the file the installation log is written to.
+        /// Gets or sets the file the installation log is written to; by default a file in the
+        /// temp folder, so the failed page can show and send it.
         /// </summary>
         [InstallerArgument]
-        public string LogFile { get; set; }
+        public string LogFile { get; set; } = Path.Combine(Path.GetTempPath(), "InstallerLog.txt");
 
         /// <summary>
         /// Reads the options of the installed product, so an upgrade keeps them.
