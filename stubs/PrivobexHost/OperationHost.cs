@@ -29,8 +29,9 @@ public class OperationHost(TextWriter output, string workingDirectory) : ScriptH
     /// </summary>
     public void LoadExtension(Assembly assembly)
     {
-        this.operationTypes.AddRange(assembly.GetTypes().Where(t => typeof(Operation).IsAssignableFrom(t) && !t.IsAbstract && t.IsDefined(typeof(ScriptAliasAttribute))));
-        this.functionTypes.AddRange(assembly.GetTypes().Where(t => typeof(VariableFunction).IsAssignableFrom(t) && !t.IsAbstract && t.IsDefined(typeof(ScriptAliasAttribute))));
+        var types = assembly.GetTypes().Where(t => !t.IsAbstract && t.IsDefined(typeof(ScriptAliasAttribute))).ToList();
+        this.operationTypes.AddRange(types.Where(typeof(Operation).IsAssignableFrom));
+        this.functionTypes.AddRange(types.Where(typeof(VariableFunction).IsAssignableFrom));
     }
 
     public override IVariableEvaluationContext GetVariableEvaluationContext(IExecuterContext? context) => new FunctionContext(this.functionTypes, context);
@@ -121,9 +122,11 @@ public class OperationHost(TextWriter output, string workingDirectory) : ScriptH
     private Type? FindOperationType(QualifiedName name)
     {
         return this.operationTypes.FirstOrDefault(t =>
-            t.GetCustomAttributes<ScriptAliasAttribute>().Any(a => string.Equals(a.Alias, name.Name, StringComparison.OrdinalIgnoreCase))
+            HasAlias(t, name.Name)
             && (name.Namespace == null || string.Equals(ScriptNamespaceAttribute.GetScriptNamespace(t), name.Namespace, StringComparison.OrdinalIgnoreCase)));
     }
+
+    private static bool HasAlias(Type type, string name) => type.GetCustomAttributes<ScriptAliasAttribute>().Any(a => string.Equals(a.Alias, name, StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
     /// A function call creates the extension's function, and the SDK's mapper sets its arguments and
@@ -140,7 +143,7 @@ public class OperationHost(TextWriter output, string workingDirectory) : ScriptH
 
         public override Task<RuntimeValue?> TryEvaluateFunctionAsync(RuntimeVariableName functionName, IList<RuntimeValue> arguments)
         {
-            var type = functionTypes.FirstOrDefault(t => t.GetCustomAttributes<ScriptAliasAttribute>().Any(a => string.Equals(a.Alias, functionName.Name, StringComparison.OrdinalIgnoreCase)));
+            var type = functionTypes.FirstOrDefault(t => HasAlias(t, functionName.Name));
             if (type == null)
                 return base.TryEvaluateFunctionAsync(functionName, arguments);
 
