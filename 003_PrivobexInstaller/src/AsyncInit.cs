@@ -134,23 +134,19 @@ namespace Privobex.Installer
                     this.error = task.Exception.InnerException;
             }
 
-            // If the value is unchanged and there was no fault, no event is raised at all, so
-            // IsValueCreated changes silently. Binders that need it must poll.
-            if (changed || task.IsFaulted)
+            // IsValueCreated always changes here, so its event is raised even when the value is
+            // unchanged. Invoke blocks this pool thread until the UI thread runs the handlers.
+            // Current must exist, or this throws.
+            Current.Dispatcher.Invoke(() =>
             {
-                // Invoke blocks this pool thread until the UI thread runs the handlers. Current
-                // must exist, or this throws.
-                Current.Dispatcher.Invoke(() =>
-                {
-                    if (changed)
-                        this.OnPropertyChanged(ValueChanged);
+                if (changed)
+                    this.OnPropertyChanged(ValueChanged);
 
-                    this.OnPropertyChanged(IsValueCreatedChanged);
+                this.OnPropertyChanged(IsValueCreatedChanged);
 
-                    if (task.IsFaulted)
-                        this.OnPropertyChanged(ErrorChanged);
-                });
-            }
+                if (task.IsFaulted)
+                    this.OnPropertyChanged(ErrorChanged);
+            });
         }
         /// <summary>
         /// Raises the PropertyChanged event.

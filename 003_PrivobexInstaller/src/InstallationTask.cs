@@ -221,7 +221,7 @@ namespace Privobex.Installer
             catch (Exception ex)
             {
                 // Cancellation is rethrown without being logged as an error.
-                if (!(ex is TaskCanceledException))
+                if (!(ex is OperationCanceledException))
                     this.LogError(ex.ToString());
                 throw;
             }
@@ -229,11 +229,12 @@ namespace Privobex.Installer
             {
                 if (this.logFileStream != null)
                 {
-                    // Locks the same writer as the handler, so the handler is removed and the
-                    // stream closed without a write in progress.
+                    // The handler is removed before the writer is locked, taking the locks in the
+                    // same order as a logging thread, and the stream is closed without a write in
+                    // progress.
+                    t.LogMessageReceived -= this.InstallationTask_LogMessageReceived;
                     lock (this.logFileStream)
                     {
-                        t.LogMessageReceived -= this.InstallationTask_LogMessageReceived;
                         this.logFileStream.Close();
                     }
                     this.logFileStream = null;

@@ -239,9 +239,16 @@ namespace Privobex.Installer
                 }
                 else
                 {
-                    // Other types use Convert.ChangeType with the current culture. A bad value
-                    // throws FormatException rather than ArgumentException.
-                    value = Convert.ChangeType(arg.Argument.Value, type);
+                    // Other types use Convert.ChangeType with the current culture. A bad value is
+                    // reported like a bad enum value.
+                    try
+                    {
+                        value = Convert.ChangeType(arg.Argument.Value, type);
+                    }
+                    catch
+                    {
+                        throw new ArgumentException(string.Format("Invalid argument value {0}={1}", arg.Argument.Key, arg.Argument.Value));
+                    }
                 }
 
                 try

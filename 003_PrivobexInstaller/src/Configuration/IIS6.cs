@@ -142,14 +142,18 @@ namespace Privobex.Installer.Configuration
                 foreach (var site in sitesEntry.Children.Cast<DirectoryEntry>())
                 {
                     // Sites without ServerBindings are skipped rather than treated as a conflict.
-                    string binding = (GetProperty(site, "ServerBindings") ?? "").ToString();
-                    if (!string.IsNullOrEmpty(binding))
+                    // A site with several bindings gives them as an array, and each is checked.
+                    var bindings = GetProperty(site, "ServerBindings");
+                    foreach (string binding in (bindings as object[] ?? new[] { bindings }).Select(b => (b ?? "").ToString()))
                     {
-                        int? boundPort = ExtractPort(binding);
-                        // A binding with no parsable port yields null and never matches.
-                        if (boundPort == port && boundPort != null)
+                        if (!string.IsNullOrEmpty(binding))
                         {
-                            return (GetProperty(site, "ServerComment") ?? "").ToString();
+                            int? boundPort = ExtractPort(binding);
+                            // A binding with no parsable port yields null and never matches.
+                            if (boundPort == port && boundPort != null)
+                            {
+                                return (GetProperty(site, "ServerComment") ?? "").ToString();
+                            }
                         }
                     }
                 }
@@ -305,14 +309,16 @@ namespace Privobex.Installer.Configuration
                 Arguments = string.Format("-s W3SVC/{0}/ROOT", siteId)
             };
 
-            var process = new Process
+            using (var process = new Process
             {
                 StartInfo = startInfo
-            };
-            process.Start();
-            // Waits at most 60 seconds; a slower registration keeps running and its exit code is
-            // not checked.
-            process.WaitForExit(60000);
+            })
+            {
+                process.Start();
+                // Waits at most 60 seconds; a slower registration keeps running and its exit code is
+                // not checked.
+                process.WaitForExit(60000);
+            }
         }
         private void ValidateIis6Management()
         {

@@ -283,9 +283,12 @@ namespace Privobex.Installer.Configuration
                             // Loading by full path puts the module in the process, so the later
                             // DllImport of "SqlUserInstance.dll" binds to this loaded module by
                             // name instead of searching for it.
-                            NativeMethods.LoadLibrary(instanceApiPath);
-                            available = true;
-                            break;
+                            // A path that cannot be loaded moves on to the next older version.
+                            if (NativeMethods.LoadLibrary(instanceApiPath) != IntPtr.Zero)
+                            {
+                                available = true;
+                                break;
+                            }
                         }
                     }
                 }

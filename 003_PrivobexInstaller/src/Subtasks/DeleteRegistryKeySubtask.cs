@@ -21,7 +21,7 @@ namespace Privobex.Installer.Subtasks
                         this.deletedKey = new RegistryKeyData(key);
                 }
 
-                hive.DeleteSubKeyTree(this.KeyPath);
+                hive.DeleteSubKeyTree(this.KeyPath, false);
             }
         }
         protected override void Rollback()
@@ -51,7 +51,7 @@ namespace Privobex.Installer.Subtasks
 
                 foreach (var valueName in key.GetValueNames())
                 {
-                    var val = key.GetValue(valueName);
+                    var val = key.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                     if (val != null)
                     {
                         this.Values[valueName ?? string.Empty] = new RegistryValue()

@@ -28,7 +28,8 @@ namespace Privobex.Installer.Subtasks
                 var packageName = Environment.Is64BitOperatingSystem ? "SQLEXPR_x64_ENU.exe" : "SQLEXPR32_x86_ENU.exe";
                 var packagePath = Path.Combine(folderPath, packageName);
                 this.LogInformation($"Downloading SQL Express {sqlVersion} (this may take a while)...");
-                new WebClient().DownloadFile($"https://cdn.example/downloads/sql/{sqlVersion}/{packageName}", packagePath);
+                using (var client = new WebClient())
+                    client.DownloadFile($"https://cdn.example/downloads/sql/{sqlVersion}/{packageName}", packagePath);
 
                 this.LogInformation($"Installing SQL Express {sqlVersion} (this may take a while)...");
                 var info = new ProcessStartInfo(packagePath, $"/QS /ACTION=install /IACCEPTSQLSERVERLICENSETERMS /INSTANCENAME=\"{this.InstanceName}\" /ADDCURRENTUSERASSQLADMIN /Features=SQLEngine");

@@ -16,7 +16,7 @@ namespace Privobex.Installer.Subtasks
         protected override void Run()
         {
             this.LogDebug("Launching process \"" + this.FileName + "\" " + (this.LogArguments ? this.Arguments : "<arguments hidden>") + "...");
-            var process = new Process()
+            using var process = new Process()
             {
                 StartInfo = new ProcessStartInfo
                 {

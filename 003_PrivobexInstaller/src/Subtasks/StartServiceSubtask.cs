@@ -16,7 +16,8 @@ namespace Privobex.Installer.Subtasks
             using (var sc = new ServiceController(this.ServiceName))
             {
                 this.stopOnRollback = sc.Status == ServiceControllerStatus.Stopped;
-                sc.Start();
+                if (sc.Status != ServiceControllerStatus.Running && sc.Status != ServiceControllerStatus.StartPending)
+                    sc.Start();
                 try
                 {
                     sc.WaitForStatus(ServiceControllerStatus.Running, this.Timeout);

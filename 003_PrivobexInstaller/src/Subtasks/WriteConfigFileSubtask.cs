@@ -13,7 +13,7 @@ namespace Privobex.Installer.Subtasks
     public sealed class WriteConfigFileSubtask : InstallationSubtask
     {
         /// <summary>
-        /// Stays null when the file did not exist before Run, and rollback then does nothing.
+        /// Stays null when the file did not exist before Run, and rollback then deletes it.
         /// </summary>
         private byte[] originalFileBytes;
         /// <summary>
@@ -98,6 +98,10 @@ namespace Privobex.Installer.Subtasks
             {
                 File.WriteAllBytes(this.FileName, this.originalFileBytes);
                 File.SetLastWriteTimeUtc(this.FileName, this.originalFileWriteTime);
+            }
+            else
+            {
+                File.Delete(this.FileName);
             }
         }
 

@@ -63,7 +63,7 @@ namespace Privobex.Installer.Subtasks
 
                         // A missing value reads as null, so null marks a value this subtask
                         // creates.
-                        var originalValue = key.GetValue(value.Key);
+                        var originalValue = key.GetValue(value.Key, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                         if (originalValue != null)
                         {
                             // The original kind is kept so rollback restores the same type, such

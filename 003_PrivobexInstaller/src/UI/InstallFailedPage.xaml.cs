@@ -15,7 +15,7 @@ namespace Privobex.Installer.UI
         /// </summary>
         public static readonly DependencyProperty AdditionalContentProperty = DependencyProperty.Register("AdditionalContent", typeof(object), typeof(InstallFailedPage));
         public static readonly DependencyProperty ErrorMessageProperty = DependencyProperty.Register("ErrorMessage", typeof(string), typeof(InstallFailedPage));
-        private const string SubmitReportUrl = "http://errorreports.example/bm/submit-error-report";
+        private const string SubmitReportUrl = "https://errorreports.example/bm/submit-error-report";
 
         public InstallFailedPage() => InitializeComponent();
 
@@ -36,7 +36,7 @@ namespace Privobex.Installer.UI
             // Base64-encoded as a form field.
             var data = Zipper.ZipToArray(logFile, "InstallerLog.txt");
 
-            var w = new WebClient();
+            using (var w = new WebClient())
             w.UploadValues(
                 SubmitReportUrl,
                 new NameValueCollection

@@ -47,8 +47,8 @@ namespace Privobex.Installer.UI
 
             this.Content = new Viewbox() { Child = canvas };
 
-            // The timer starts in the constructor and nothing here stops it, so ticks go on for
-            // the control's lifetime.
+            // The timer starts in the constructor, stops when the control leaves the visual tree
+            // and starts again when it comes back.
             this.timer = new DispatcherTimer(
                 new TimeSpan(0, 0, 0, 0, 100),
                 DispatcherPriority.Render,
@@ -57,6 +57,8 @@ namespace Privobex.Installer.UI
             );
 
             this.timer.Start();
+            this.Unloaded += (s, e) => this.timer.Stop();
+            this.Loaded += (s, e) => this.timer.Start();
         }
 
         private void UpdateHighlight(object source, EventArgs e)
