@@ -86,11 +86,15 @@ public class CredentialTests
             (1, "Parent", new CascadeCredentials { Host = "parent-host", User = "parent-user" }, null, null),
             (2, "Child", new CascadeCredentials { User = "child-user", ParentCredentialName = "Parent" }, null, null),
             (3, "Legacy", new LegacyUsernamePassword { UserName = "old", Password = AH.CreateSecureString("secret") }, null, null),
-            (4, "Modern", User("new"), null, null));
+            (4, "Modern", User("new"), null, null),
+            (5, "Loop1", new CascadeCredentials { User = "loop-user", ParentCredentialName = "Loop2" }, null, null),
+            (6, "Loop2", new CascadeCredentials { Host = "loop-host", ParentCredentialName = "Loop1" }, null, null));
 
         var child = (CascadeCredentials)ResourceCredentials.Create("Cascade", "Child");
         Assert.Equal("parent-host", child.Host);
         Assert.Equal("child-user", child.User);
+        var loop = (CascadeCredentials)ResourceCredentials.Create("Cascade", "Loop1");
+        Assert.Equal(("loop-host", "loop-user"), (loop.Host, loop.User));
 
         var legacy = ResourceCredentials.Create<LegacyUsernamePassword>("Legacy");
         Assert.Equal("old", Assert.IsType<UsernamePasswordCredentials>(legacy.ToSecureCredentials()).UserName);

@@ -70,6 +70,9 @@ public class SdkConfigTests
     [Fact]
     public void UserContextChecksPrivilegesThroughTaskChecker()
     {
+        SDK.Current = null;
+        UserContext.InvalidateCache();
+        Assert.ThrowsAny<Exception>(() => UserContext.CurrentTaskChecker);
         TestVault.Use(p => new CheckerConfig(p));
         UserContext.InvalidateCache();
         var deploy = new ScopedTask(new SecuredTask(1, "Deploy"));

@@ -29,7 +29,7 @@ public class RichDescriptionTests
         var html = description.ToHtml();
 
         Assert.StartsWith("Deploy $App to /srv/directory1/", plain);
-        Assert.Contains("/.../", plain);
+        Assert.Contains("/srv/directory1/.../directory11/directory12/app files", plain);
         Assert.EndsWith("/app files a<b, c matching *.dll or *.exe except bin with %map.key and @list[0] <b>", plain);
         Assert.True(plain.Length < longPath.Length + 100);
         Assert.Contains("<span class=\"hilite\"><span class=\"variable\">$App</span></span>", html);
@@ -72,20 +72,31 @@ public class VariableFunctionTests
         public override RuntimeValue Evaluate(IVariableFunctionContext context) => new(new Dictionary<string, RuntimeValue> { [this.Key!] = this.Value! });
     }
 
+    [ScriptAlias("Double")]
+    private sealed class DoubleFunction : ScalarVariableFunction
+    {
+        [VariableFunctionParameter(0)]
+        public decimal Value { get; set; }
+
+        protected override object? EvaluateScalar(IVariableFunctionContext context) => (this.Value * 2).ToString(System.Globalization.CultureInfo.InvariantCulture);
+    }
+
     [Fact]
     public async Task HostEvaluatesExtensionFunctionsInScripts()
     {
         var output = new StringWriter();
         var host = new OperationHost(output, Directory.CreateTempSubdirectory().FullName);
         host.LoadExtension(typeof(VariableFunctionTests).Assembly);
+        System.Globalization.CultureInfo.CurrentCulture = new("de-DE");
 
         var status = await host.ExecuteAsync(host.Compile("""
             Log-Information $Join(a, 3, b, c);
             foreach $x in @Items() { Log-Information item $x; }
             Log-Information %Pair(k, v).k;
+            Log-Information $Double(1.5);
             """)!);
         Assert.Equal(ExecutionStatus.Normal, status);
-        Assert.Equal("[Information] ax3+b,c|[Information] item a|[Information] item 5|[Information] v|", output.ToString().ReplaceLineEndings("|"));
+        Assert.Equal("[Information] ax3+b,c|[Information] item a|[Information] item 5|[Information] v|[Information] 3.0|", output.ToString().ReplaceLineEndings("|"));
 
         status = await host.ExecuteAsync(host.Compile("Log-Information $Join();")!);
         Assert.True(status >= ExecutionStatus.Error);

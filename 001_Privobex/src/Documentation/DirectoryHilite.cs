@@ -68,7 +68,8 @@ public sealed class DirectoryHilite : StandardText
 
             if (files.Count > 0)
             {
-                int indx = files.Count / 2;
+                // The last removal left the gap just before index (Count + 1) / 2.
+                int indx = (files.Count - 1) / 2;
                 string head = string.Join(sep, files.Take(indx + 1));
                 string tail = string.Join(sep, files.Skip(indx + 1));
 

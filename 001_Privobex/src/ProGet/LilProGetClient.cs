@@ -62,7 +62,8 @@ internal sealed class LilProGetClient
             log?.LogDebug("Checking ProGet version...");
             // The HEAD to "health" runs first so an unreachable server or a server without the
             // version header fails before any feed call is made.
-            log?.LogInformation(await this.GetProGetVersionAsync(cancellationToken).ConfigureAwait(false));
+            var version = await this.GetProGetVersionAsync(cancellationToken).ConfigureAwait(false);
+            log?.LogInformation(version);
 
             log?.LogDebug("Checking for feed access...");
             int feedCount = 0;

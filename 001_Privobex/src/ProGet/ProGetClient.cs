@@ -459,14 +459,15 @@ public sealed class ProGetClient
         return await JsonDocument.ParseAsync(stream, cancellationToken: cancellationToken).ConfigureAwait(false);
     }
     /// <summary>
-    /// A 404 becomes null so callers can treat a missing release as absent. Any other status has
-    /// its body parsed as JSON as is.
+    /// A 404 becomes null so callers can treat a missing release as absent. Any other failure
+    /// status throws.
     /// </summary>
     private async Task<JsonDocument?> GetMaybeJsonAsync(string url, CancellationToken cancellationToken = default)
     {
         using var response = await this.http.GetAsync(url, cancellationToken).ConfigureAwait(false);
         if (response.StatusCode == System.Net.HttpStatusCode.NotFound)
             return null;
+        response.EnsureSuccessStatusCode();
 
         using var stream = await response.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
         return await JsonDocument.ParseAsync(stream, cancellationToken: cancellationToken).ConfigureAwait(false);

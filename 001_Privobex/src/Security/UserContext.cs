@@ -99,9 +99,10 @@ namespace Privobex.Security
             {
                 // The factory runs on first read, not here, so the SDK is only asked for a checker
                 // when one is needed. Created is stamped at that moment, which the expiry check
-                // measures from.
+                // measures from. A failed read is not cached, so the next read tries again.
                 currentTaskCheckerLazy = new Lazy<TaskCheckerInstance>(
-                    () => new TaskCheckerInstance(SDK.Current.GetCurrentTaskChecker(), DateTime.UtcNow)
+                    () => new TaskCheckerInstance(SDK.Current.GetCurrentTaskChecker(), DateTime.UtcNow),
+                    LazyThreadSafetyMode.PublicationOnly
                 );
             }
         }

@@ -233,22 +233,35 @@ namespace Privobex.Extensibility.Credentials
             return false;
         }
 
+        [ThreadStatic]
+        private static HashSet<string> resolvingCredentialNames;
+
         /// <summary>
         /// Fills only null persistent properties from the named parent, so values set on the child
-        /// always win. A child naming itself is skipped to avoid endless recursion, and a parent of
-        /// a different concrete type is ignored.
+        /// always win. A parent that is the child itself or already in the chain being resolved is
+        /// skipped to avoid endless recursion, and a parent of a different concrete type is ignored.
         /// </summary>
         private static void ApplyParentConfiguration(ResourceCredentials targetCredentials, string credentialTypeName, string credentialName)
         {
             if (targetCredentials is not CascadedResourceCredentials parentCredentials)
                 return;
 
-            if (string.Equals(credentialName, parentCredentials.ParentCredentialName, StringComparison.OrdinalIgnoreCase))
+            var resolving = resolvingCredentialNames ??= new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            if (string.Equals(credentialName, parentCredentials.ParentCredentialName, StringComparison.OrdinalIgnoreCase) || resolving.Contains(parentCredentials.ParentCredentialName ?? string.Empty))
                 return;
 
             // This call uses the default scope and inheritFromParent true, so a chain of parents
             // is resolved recursively, each level one call deeper.
-            var upperCredentials = ResourceCredentials.TryCreate(credentialTypeName, parentCredentials.ParentCredentialName);
+            ResourceCredentials upperCredentials;
+            resolving.Add(credentialName);
+            try
+            {
+                upperCredentials = ResourceCredentials.TryCreate(credentialTypeName, parentCredentials.ParentCredentialName);
+            }
+            finally
+            {
+                resolving.Remove(credentialName);
+            }
             if (upperCredentials == null)
                 return;
 

@@ -247,7 +247,9 @@ namespace Privobex.Extensibility.RaftRepositories
             {
                 repo = new DirectoryRaftRepository
                 {
-                    RepositoryPath = PathEx.Combine(this.RepositoryPath, project).Replace('\\', '/'),
+                    // A project lives under the projects folder, and a nested one under its
+                    // parent's projects folder: "a/b" is at projects/a/projects/b.
+                    RepositoryPath = PathEx.Combine(this.RepositoryPath, "projects", project.Replace("/", "/projects/")).Replace('\\', '/'),
                     ReadOnly = this.ReadOnly
                 };
             }
@@ -316,7 +318,7 @@ namespace Privobex.Extensibility.RaftRepositories
 
                 if (recursive)
                 {
-                    foreach (var child in getProjectNames(projectRoot, recursive, myProjectName))
+                    foreach (var child in getProjectNames(dir.FullName, recursive, myProjectName))
                         yield return child;
                 }
             }

@@ -163,8 +163,8 @@ internal static class VariableFunctionPropertyMapper
         }
 
         var stringValue = value.AsString()!;
-        // Remaining types are converted from the string form using the current culture.
-        return System.Convert.ChangeType(stringValue, nonNullableType);
+        // Remaining types are converted from the string form using the invariant culture.
+        return System.Convert.ChangeType(stringValue, nonNullableType, System.Globalization.CultureInfo.InvariantCulture);
     }
 
     /// <summary>

@@ -34,10 +34,9 @@ public sealed class ProGetServiceCredentials : ServiceCredentials, IUsernamePass
     /// </summary>
     string? IUsernamePassword.UserName => string.IsNullOrWhiteSpace(this.APIKey) ? this.UserName : "api";
     /// <summary>
-    /// Uses APIKey whenever it is not null, even if blank, while the user name check treats blank
-    /// as unset.
+    /// Uses APIKey unless it is blank, the same test as the user name.
     /// </summary>
-    System.Security.SecureString? IUsernamePassword.Password => AH.CreateSecureString(this.APIKey ?? this.Password);
+    System.Security.SecureString? IUsernamePassword.Password => AH.CreateSecureString(string.IsNullOrWhiteSpace(this.APIKey) ? this.Password : this.APIKey);
 
     public override RichDescription GetCredentialDescription()
     {

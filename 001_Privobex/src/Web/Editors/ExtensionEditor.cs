@@ -127,12 +127,11 @@ namespace Privobex.Web.Editors
                 throw new ArgumentNullException(nameof(extensionType));
 
             // The type must derive strictly from the expected base; the base type itself fails
-            // IsSubclassOf. The mismatch is reported as an ArgumentNullException carrying the
-            // message.
+            // IsSubclassOf.
             if ((this.ExpectedExtensionType != null) && (!extensionType.IsSubclassOf(this.ExpectedExtensionType)))
             {
                 //sanity check
-                throw new ArgumentNullException($"{extensionType} is not a {this.ExpectedExtensionType}.");
+                throw new ArgumentException($"{extensionType} is not a {this.ExpectedExtensionType}.", nameof(extensionType));
             }
 
             // Set before the editor control is built, so an exception from CreateEditorControl
