@@ -84,10 +84,12 @@ namespace Privobex.ExecutionEngine
         {
             var result = this.globalContext.ExecuteAction(actionStatement, new ExecuterContext(this));
 
-            // Only RecoverableError diverts to error handling; NonrecoverableError is not acted on
-            // here.
+            // Only RecoverableError diverts to error handling; NonrecoverableError faults the
+            // executer, so no further statement runs.
             if (result == ActionExecutionResult.RecoverableError)
                 throw new ActionFailureException();
+            if (result == ActionExecutionResult.NonrecoverableError)
+                this.Faulted = true;
         }
 
         internal void Execute(AnonymousBlockStatement anonymousBlockStatement)
@@ -197,8 +199,8 @@ namespace Privobex.ExecutionEngine
             var effectiveContext = this.globalContext.GetExternalContext(setContextStatement.ContextType, contextValue.AsString(), context);
 
             var frame = new ExecuterStackFrame(setContextStatement.Body);
-            // Frames pushed inside this body do not inherit the value; the context property reads
-            // only the top frame.
+            // Frames pushed inside this body have no value of their own; the context property reads
+            // the innermost frame that has one.
             frame.ExternalContext = effectiveContext;
 
             this.callStack.Push(frame);
@@ -311,7 +313,7 @@ namespace Privobex.ExecutionEngine
 
             object IExecuterContext.ExternalContext
             {
-                get { return this.executer.callStack.Peek().ExternalContext ?? this.executer.globalContext.DefaultExternalContext; }
+                get { return this.executer.callStack.Select(f => f.ExternalContext).FirstOrDefault(c => c != null) ?? this.executer.globalContext.DefaultExternalContext; }
             }
 
             RuntimeValue? IExecuterContext.GetVariableValue(string variableName)

@@ -12,10 +12,10 @@ namespace Privobex.ExecutionEngine;
 internal sealed class RuntimeMapValue(IDictionary<string, RuntimeValue>? map) : IDictionary<string, RuntimeValue>,  IReadOnlyDictionary<string, RuntimeValue>, IEquatable<RuntimeMapValue>
 {
     /// <summary>
-    /// The input is copied, so later changes to the caller's dictionary never reach this map; a
-    /// null input gives an empty map.
+    /// The input is copied, keeping a dictionary's key comparer, so later changes to the caller's
+    /// dictionary never reach this map; a null input gives an empty map.
     /// </summary>
-    readonly Dictionary<string, RuntimeValue> map = map != null ? new(map) : [];
+    readonly Dictionary<string, RuntimeValue> map = map != null ? new(map, (map as Dictionary<string, RuntimeValue>)?.Comparer) : [];
     readonly object syncLock = new();
 
     public RuntimeValue this[string key]
@@ -192,25 +192,28 @@ internal sealed class RuntimeMapValue(IDictionary<string, RuntimeValue>? map) : 
         if (other == null)
             return false;
 
+        // The other map is copied under its own lock before this one is taken, so two threads
+        // comparing the same maps in opposite order never wait on each other.
+        Dictionary<string, RuntimeValue> otherMap;
+        lock (other.syncLock)
+            otherMap = new(other.map, other.map.Comparer);
+
         lock (this.syncLock)
         {
-            lock (other.syncLock)
+            // When the counts are equal and every key here is found in the other map with an
+            // equal value, both maps hold the same content.
+            if (this.map.Count != otherMap.Count)
+                return false;
+
+            foreach (var item in this.map)
             {
-                // When the counts are equal and every key here is found in the other map with an
-                // equal value, both maps hold the same content.
-                if (this.map.Count != other.map.Count)
-                    return false;
+                if (otherMap.TryGetValue(item.Key, out var rhsValue) && item.Value.Equals(rhsValue))
+                    continue;
 
-                foreach (var item in this.map)
-                {
-                    if (other.map.TryGetValue(item.Key, out var rhsValue) && item.Value.Equals(rhsValue))
-                        continue;
-
-                    return false;
-                }
-
-                return true;
+                return false;
             }
+
+            return true;
         }
     }
 

@@ -118,6 +118,9 @@ public sealed class ScriptWriter(TextWriter writer)
             // Carriage returns are removed, so CRLF input gives one comment line per line.
             writer.Write(commentLine.Replace("\r", string.Empty));
             this.newLine = false;
+            // A comment runs to the end of its line, so it is ended even when nothing is indented.
+            if (!this.Indent)
+                writer.WriteLine();
         }
         this.EnsureNewLine(false);
         this.hasBlankLine = false;

@@ -47,7 +47,7 @@ public class ExecutionTests
             try { throw boom; } catch { Record caught; }
             template T<$x, out $y> { set global $g = $x; set $y = got $x; }
             call T(x: 1, y => $result);
-            Record "$result $g %map.k";
+            Record "$result $g %map.k %map.K";
             with retry = 1 { Record retried; }
             with async = t1 { with lock = L { Record async; } }
             await t1;
@@ -56,7 +56,7 @@ public class ExecutionTests
 
         Assert.Equal(ExecutionStatus.Warning, status);
         Assert.Equal(
-            ["recorded yes", "recorded a", "recorded b", "[Error] boom", "recorded caught", "recorded got 1 1 v", "recorded retried", "recorded async"],
+            ["recorded yes", "recorded a", "recorded b", "[Error] boom", "recorded caught", "recorded got 1 1 v v", "recorded retried", "recorded async"],
             log.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Replace("[Information] ", "")));
     }
 
@@ -113,5 +113,16 @@ public class ExecutionTests
         var records = log.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
         Assert.Equal("[Information] recorded done", records[^1]);
         Assert.True(records[0] == records[1] && records[2] == records[3], log);
+
+        // A lock that timed out before it was taken is not released for its holder.
+        (status, log) = await ExecutionTestsHost.RunAsync("""
+            with async { with lock = L { Record one; Wait 3000; Record two; } }
+            Wait 1000;
+            try { with lock = L, timeout = 1 { Record never; } } catch { Record timed; }
+            with lock = L { Record three; }
+            await;
+            """, host => host.Actions["Wait"] = async (action, _, _) => { await Task.Delay(int.Parse(action.PositionalArguments[0])); return ExecutionStatus.Normal; });
+        Assert.Equal(ExecutionStatus.Normal, status);
+        Assert.True(log.IndexOf("recorded two") < log.IndexOf("recorded three"), log);
     }
 }

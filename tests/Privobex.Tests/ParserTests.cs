@@ -74,6 +74,11 @@ public class ParserTests
             },
             s => Assert.Equal("tok", Assert.IsType<AwaitStatement>(s).Token));
         Assert.True(result.Script.Templates["greet"].Parameters["Greeting"].IsOut);
+
+        var reader = new ExecutionEngine.Parser.Tokenizer.TokenReader("foreach $item in @list { }");
+        reader.Read();
+        var variable = reader.Read()!;
+        Assert.Equal(("$item", 8), (variable.Text, variable.Location.Offset));
     }
 }
 
@@ -101,6 +106,7 @@ public class ParserErrorAndRoundTripTests
     [InlineData("set $a = 1;\nGreet x (Greeting => notavar);")]
     [InlineData("set $a = 1;\nGreet (Times: 1, Times: 2);")]
     [InlineData("set $a = 1;\ncall T (x: 1, x: 2);")]
+    [InlineData("set $a = 1;\n}\nset $b = 2;")]
     public void MalformedStatementIsReportedAtItsLine(string text)
     {
         var result = Compiler.CompileText(text);
@@ -150,6 +156,10 @@ public class ParserErrorAndRoundTripTests
         Assert.Empty(recompiled.Errors);
         Assert.Equal(first, Write(recompiled.Script!));
         Assert.Equal(script.EnumerateStatements().Select(s => s.GetType()), recompiled.Script!.EnumerateStatements().Select(s => s.GetType()));
+
+        using var unindented = new StringWriter();
+        script.Write(new ScriptWriter(unindented));
+        Assert.Equal(script.EnumerateStatements().Select(s => s.GetType()), Compiler.CompileText(unindented.ToString()).Script!.EnumerateStatements().Select(s => s.GetType()));
     }
 
     private static string Write(ScopedStatementBlock script)

@@ -59,6 +59,17 @@ public class ExpressionTests
     }
 
     [Fact]
+    public void MapsCompareFromTwoThreadsAtOnce()
+    {
+        var a = new RuntimeValue(new Dictionary<string, RuntimeValue> { ["k"] = "v" });
+        var b = new RuntimeValue(new Dictionary<string, RuntimeValue> { ["k"] = "v" });
+        var end = DateTime.UtcNow.AddSeconds(2);
+        var compare = (RuntimeValue x, RuntimeValue y) => Task.Run(() => { while (DateTime.UtcNow < end) Assert.True(x.Equals(y)); });
+
+        Assert.True(Task.WaitAll([compare(a, b), compare(b, a)], TimeSpan.FromSeconds(10)));
+    }
+
+    [Fact]
     public void WritesBackTheSameExpression()
     {
         foreach (var text in new[] { "a $x b", "@(a, `,b)", "%(k: $Join(1, 2))", "@list[0]", "$(x)2" })
@@ -142,6 +153,15 @@ public class MappingTests
         Assert.Equal(Hash(("A", "1"), ("B", list)), Hash(("B", list), ("A", "1")));
         Assert.NotEqual(Hash(("A", "1"), ("B", list)), Hash(("A", "2"), ("B", list)));
         Assert.NotEqual(Hash(("A", "1")), Hash(("A", new RuntimeValue([(RuntimeValue)"1"]))));
+
+        static byte[] Positional(params RuntimeValue[] values)
+        {
+            var state = new OperationInputState();
+            foreach (var value in values)
+                state.AddPositional(value);
+            return state.ComputeHash();
+        }
+        Assert.NotEqual(Positional(new RuntimeValue([(RuntimeValue)"1"]), "2"), Positional(new RuntimeValue([(RuntimeValue)"1", "2"])));
     }
 }
 

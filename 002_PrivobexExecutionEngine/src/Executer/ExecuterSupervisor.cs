@@ -91,19 +91,25 @@ internal sealed class ExecuterSupervisor
 
     public ActiveNamedScope GetOrCreateActiveLogScope(ScopeIdentifier scope, ActiveNamedScope? parent)
     {
-        // GetOrAdd may run the factory more than once under contention, but only one scope is kept
-        // and referenced.
-        var activeScope = this.activeScopes.GetOrAdd(scope, s => this.rootExecuter.HostEnvironment.CreateLogScope(s, parent));
-        activeScope.AddReference();
-        return activeScope;
+        // Fetching and referencing a scope is one step under the table's lock, so a scope released
+        // meanwhile is never handed out.
+        lock (this.activeScopes)
+        {
+            var activeScope = this.activeScopes.GetOrAdd(scope, s => this.rootExecuter.HostEnvironment.CreateLogScope(s, parent));
+            activeScope.AddReference();
+            return activeScope;
+        }
     }
 
     public void ReleaseActiveLogScope(ActiveNamedScope scope)
     {
         // The scope leaves the table only when its last reference is gone, so a later request
         // creates a fresh scope.
-        if (scope.Release())
-            this.activeScopes.TryRemove(scope.Current, out _);
+        lock (this.activeScopes)
+        {
+            if (scope.Release())
+                this.activeScopes.TryRemove(scope.Current, out _);
+        }
     }
 
     public async Task AcquireLockAsync(string lockName, CancellationToken cancellationToken)

@@ -1393,11 +1393,10 @@ public sealed class ExecuterThread
         if (this.HostEnvironment is IEnterExitBlockNotify blockNotify)
             blockNotify.ExitBlock(frame.Block);
 
-        // The lock is released whenever the frame leaves the stack, whether it finished, broke out
-        // or was unwound.
-        if (frame.ExclusiveToken != null)
+        // A lock this thread acquired is released whenever the frame leaves the stack, whether it
+        // finished, broke out or was unwound; one that was never acquired is left to its holder.
+        if (frame.ExclusiveToken != null && this.acquiredLockTokens.Remove(frame.ExclusiveToken))
         {
-            this.acquiredLockTokens.Remove(frame.ExclusiveToken);
             this.Supervisor.ReleaseLock(frame.ExclusiveToken);
         }
 

@@ -57,7 +57,8 @@ public sealed class OperationInputState
     private static void WriteValue(BinaryWriter writer, RuntimeValue value)
     {
         // Writing the type byte first keeps values of different kinds apart even when their
-        // content bytes match.
+        // content bytes match, and a count before the items of a vector or map marks where they
+        // end.
         writer.Write((byte)value.ValueType);
         if (value.ValueType == RuntimeValueType.Scalar)
         {
@@ -65,7 +66,9 @@ public sealed class OperationInputState
         }
         else if(value.ValueType == RuntimeValueType.Vector)
         {
-            foreach (var v in value.AsEnumerable()!)
+            var items = value.AsEnumerable()!.ToList();
+            writer.Write(items.Count);
+            foreach (var v in items)
             {
                 WriteValue(writer, v);
             }
@@ -80,6 +83,7 @@ public sealed class OperationInputState
     }
     private static void WriteDictionary(BinaryWriter writer, SortedDictionary<string, RuntimeValue> dictionary)
     {
+        writer.Write(dictionary.Count);
         foreach (var kvp in dictionary)
         {
             writer.Write(kvp.Key);

@@ -185,8 +185,9 @@ public sealed class RewindableReader
         while (c > 0 && char.IsWhiteSpace((char)c))
             c = this.Read();
 
-        // The first non-whitespace character is pushed back so the next Read returns it.
-        if (c > 0)
+        // The first non-whitespace character, NUL included, is pushed back so the next Read
+        // returns it.
+        if (c >= 0)
             this.Unread((char)c);
     }
     /// <summary>

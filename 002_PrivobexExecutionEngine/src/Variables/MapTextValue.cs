@@ -27,8 +27,8 @@ public sealed class MapTextValue : TextValueFragment, IEvaluatedValue
 
     internal override async ValueTask<RuntimeValue> EvaluateAsync(IVariableEvaluationContext context)
     {
-        // Uses the default case-sensitive comparer, unlike the case-insensitive source map.
-        var map = new Dictionary<string, RuntimeValue>();
+        // Case-insensitive, like the source map.
+        var map = new Dictionary<string, RuntimeValue>(StringComparer.OrdinalIgnoreCase);
         foreach (var item in this.Map)
         {
             map[item.Key] = await item.Value.EvaluateAsync(context).ConfigureAwait(false);

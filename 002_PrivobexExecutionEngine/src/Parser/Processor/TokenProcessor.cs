@@ -101,6 +101,9 @@ public sealed class TokenProcessor
         // last token read. The top-level call passes false so the document may end without a '}'.
         if (next == null && requiresEndBlock)
             throw new ScriptProcessorException("End of file reached inside block.", this.reader.LastToken);
+        // At the top level an EndBlock has no matching '{'.
+        if (next != null && !requiresEndBlock)
+            throw new ScriptProcessorException("Unexpected token: " + next.Text, next);
 
         return new ScopedStatementBlock(statements, templates);
     }

@@ -180,9 +180,8 @@ public sealed partial class TokenReader : IDisposable
     private Token? ReadUnknownToken()
     {
         var builder = new StringBuilder();
-        var c = this.reader.Read();
-
         var location = this.reader.Location;
+        var c = this.reader.Read();
 
         while (c >= 0 && (char.IsLetterOrDigit((char)c) || c == '_' || c == '-'))
         {

@@ -6,13 +6,11 @@ internal sealed class VariableNameEvaluationRule : TokenEvaluationRule
 {
     public override TokenResultSet? EvaluateRule(RewindableReader reader)
     {
-        // Location is captured after the first read, so it points just past the sigil rather than
-        // at it.
+        // Location is captured before the first read, so it points at the sigil.
+        var location = reader.Location;
         var c = reader.Read();
         if (c < 0)
             return null;
-
-        var location = reader.Location;
 
         if (c != '$' && c != '%' && c != '@')
         {
@@ -33,7 +31,8 @@ internal sealed class VariableNameEvaluationRule : TokenEvaluationRule
             while (c >= 0)
             {
                 c = reader.Read();
-                result.Append((char)c);
+                if (c >= 0)
+                    result.Append((char)c);
                 if (c == '}')
                     break;
             }
