@@ -332,23 +332,23 @@ public sealed class ExecuterThread
         var func = this.currentProgressReporter;
 
         // The percentage is the position of the current statement in the flattened root block. For
-        // example, index 3 of 12 statements gives 25. stCount stays -1 if the statement is not
+        // example, index 3 of 12 statements gives 25. currentIndex stays -1 if the statement is not
         // found, and then no percentage is reported.
-        int stCount = -1;
-        int stIndex = 0;
+        int currentIndex = -1;
+        int statementCount = 0;
         foreach (var s in this.rootBlock.EnumerateStatements())
         {
-            if (stCount < 0 && s == currentStatement)
+            if (currentIndex < 0 && s == currentStatement)
             {
-                stCount = stIndex;
+                currentIndex = statementCount;
             }
-            stIndex++;
+            statementCount++;
         }
 
         int? percentComplete = null;
-        if (stCount >= 0 && stIndex > 0)
+        if (currentIndex >= 0 && statementCount > 0)
         {
-            percentComplete = (int)(stCount / (double)stIndex * 100.0);
+            percentComplete = (int)(currentIndex / (double)statementCount * 100.0);
         }
 
         var progress = func == null ? default : func();

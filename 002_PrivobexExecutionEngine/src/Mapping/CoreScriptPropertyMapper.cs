@@ -89,18 +89,18 @@ public abstract class CoreScriptPropertyMapper
 
             // set the template container's Template property, so JobContext stores this along with the job
             var templateContainerProp = this.GetTemplateContainerTemplateProperty(templateContainerType);
-            var proOp = templateContainerProp.GetValue(target);
+            var template = templateContainerProp.GetValue(target);
             // An existing Template instance is reused. A new one is created only when the property
             // is null, which needs T to have a public parameterless constructor.
-            if (proOp == null)
+            if (template == null)
             {
-                proOp = Activator.CreateInstance(targetType);
-                templateContainerProp.SetValue(target, proOp);
+                template = Activator.CreateInstance(targetType);
+                templateContainerProp.SetValue(target, template);
             }
 
             // now the template container's Template property WILL be populated with the contents of the template; redirect
             // target to it so the arguments can be set on its property
-            target = proOp!;
+            target = template!;
         }
 
         PropertyInfo? defaultProperty = null;

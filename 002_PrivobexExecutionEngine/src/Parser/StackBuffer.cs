@@ -49,16 +49,16 @@ internal ref struct StackBuffer
             if (this.bigBuffer.Length != other.Length)
                 return false;
 
-            var other2 = other;
+            var remaining = other;
 
             // Each chunk is compared with the next slice of other. The equal-length check above
             // keeps every slice in range.
             foreach (var span in this.bigBuffer.GetChunks())
             {
-                if (!span.Span.Equals(other2[..span.Length], comparison))
+                if (!span.Span.Equals(remaining[..span.Length], comparison))
                     return false;
 
-                other2 = other2[span.Length..];
+                remaining = remaining[span.Length..];
             }
 
             return true;

@@ -56,7 +56,7 @@ internal sealed class PredicateProcessor
         }
     }
 
-    private Predicate ReadPredicate2()
+    private Predicate ReadPredicateInternal()
     {
         Token? token;
         while (true)
@@ -130,7 +130,7 @@ internal sealed class PredicateProcessor
     {
         try
         {
-            return new PredicateProcessor(reader).ReadPredicate2();
+            return new PredicateProcessor(reader).ReadPredicateInternal();
         }
         catch (InvalidOperationException)
         {

@@ -258,9 +258,9 @@ public sealed class TokenProcessor
                 }
 
                 Token? defaultValue = null;
-                var seperator = this.reader.Read();
-                if (seperator == null) throw new ScriptProcessorException("Expected , or >", name);
-                if (seperator.Type == TokenType.TemplateDefaultArgumentValueSeparator)
+                var separator = this.reader.Read();
+                if (separator == null) throw new ScriptProcessorException("Expected , or >", name);
+                if (separator.Type == TokenType.TemplateDefaultArgumentValueSeparator)
                 {
                     defaultValue = this.reader.Read();
                     Ensure(defaultValue, "Expected default value for template argument after =", TokenType.String);
@@ -269,7 +269,7 @@ public sealed class TokenProcessor
                 {
                     // With no '=', the token belongs to the ', or >' check below, so it is pushed
                     // back.
-                    this.reader.Unread(seperator);
+                    this.reader.Unread(separator);
                 }
 
                 if (outParam)

@@ -28,7 +28,7 @@ internal sealed partial class SentinelValueEvaluationRule : TokenEvaluationRule
         // one more character.
         var possibleSentinel = reader.ReadStringWithMaximumLength(MaxSentinelLength + 3) ?? string.Empty;
 
-        var match = SwimTokenRegex().Match(possibleSentinel);
+        var match = SentinelRegex().Match(possibleSentinel);
         if (!match.Success)
         {
             reader.Unread(possibleSentinel);
@@ -80,5 +80,5 @@ internal sealed partial class SentinelValueEvaluationRule : TokenEvaluationRule
 
 
     [GeneratedRegex(@"^>[^\s>]*>")]
-    private static partial Regex SwimTokenRegex();
+    private static partial Regex SentinelRegex();
 }

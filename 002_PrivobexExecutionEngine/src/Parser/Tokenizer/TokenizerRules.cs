@@ -33,10 +33,10 @@ internal static class TokenizerRules
             new KeywordEvaluationRule("foreach", TokenizerState.ForEachKeyword),
             new KeywordEvaluationRule("if", TokenizerState.Predicate),
             new KeywordEvaluationRule("with", TokenizerState.WithKeyword),
-            new KeywordEvaluationRule("log-debug", TokenizerState.LogKeword),
-            new KeywordEvaluationRule("log-information", TokenizerState.LogKeword),
-            new KeywordEvaluationRule("log-warning", TokenizerState.LogKeword),
-            new KeywordEvaluationRule("log-error", TokenizerState.LogKeword),
+            new KeywordEvaluationRule("log-debug", TokenizerState.LogKeyword),
+            new KeywordEvaluationRule("log-information", TokenizerState.LogKeyword),
+            new KeywordEvaluationRule("log-warning", TokenizerState.LogKeyword),
+            new KeywordEvaluationRule("log-error", TokenizerState.LogKeyword),
             new KeywordEvaluationRule("else"),
             new KeywordEvaluationRule("try"),
             new KeywordEvaluationRule("catch"),
@@ -62,7 +62,7 @@ internal static class TokenizerRules
 
         // Exactly one symbol is read here. It then exits ForKeyword and pushes ForContextValue,
         // which replaces the top of the stack.
-        var forContextKeyRules = new TokenEvaluationRule[]
+        var forKeywordRules = new TokenEvaluationRule[]
         {
             commentRule,
             new SymbolStringEvaluationRule(TokenizerState.ForContextValue, true)
@@ -70,7 +70,7 @@ internal static class TokenizerRules
 
         // The "in" keyword replaces this state with ForContextValue. Any other bare word falls
         // through to the symbol rule.
-        var forContextValueRules = new TokenEvaluationRule[]
+        var forEachKeywordRules = new TokenEvaluationRule[]
         {
             commentRule,
             variableNameRule,
@@ -114,7 +114,7 @@ internal static class TokenizerRules
 
         // After module or template come the name, an optional '<' argument list, then the '{'
         // body.
-        var templateArgListRules = new TokenEvaluationRule[]
+        var templateNameRules = new TokenEvaluationRule[]
         {
             commentRule,
             new TemplateNameEvaluationRule(),
@@ -126,7 +126,7 @@ internal static class TokenizerRules
 
         // '>' pops back to the TemplateName state so a name or '{' can follow. '=' moves into the
         // default value state.
-        var templateArgRules = new TokenEvaluationRule[]
+        var templateArgListRules = new TokenEvaluationRule[]
         {
             commentRule,
             new KeywordEvaluationRule("out"),
@@ -202,7 +202,7 @@ internal static class TokenizerRules
 
         // Optional global and local modifiers come first. The variable name runs up to '=' or ';',
         // after which the state moves to AssignVariableValue.
-        var variableAssignright = new TokenEvaluationRule[]
+        var variableAssignRules = new TokenEvaluationRule[]
         {
             commentRule,
             new KeywordEvaluationRule("global"),
@@ -231,7 +231,7 @@ internal static class TokenizerRules
         };
 
         // Bare values here stop at ')'.
-        var forTokenEvaluationRules = new TokenEvaluationRule[]
+        var parenthesizedValueRules = new TokenEvaluationRule[]
         {
             commentRule,
             new OverrideStateChangeRule(singleStringRule, overrideableState: true),
@@ -242,7 +242,7 @@ internal static class TokenizerRules
 
         // Bare values stop at ',' or ')', so argument separators and the closing paren stay
         // separate tokens.
-        var foreachTokenEvaluationRules = new TokenEvaluationRule[]
+        var argumentValueRules = new TokenEvaluationRule[]
         {
             commentRule,
             new OverrideStateChangeRule(singleStringRule, overrideableState: true),
@@ -252,7 +252,7 @@ internal static class TokenizerRules
         };
 
         // Bare values stop at a newline or '{'.
-        var actionDefaultArgValueRules = new TokenEvaluationRule[]
+        var forContextValueRules = new TokenEvaluationRule[]
         {
             commentRule,
             new OverrideStateChangeRule(singleStringRule, overrideableState: true),
@@ -263,7 +263,7 @@ internal static class TokenizerRules
 
         // '(' opens an action argument list, ';' pops, and ',' separates. Bare values stop at all
         // three.
-        var parenthesizedValueRules = new TokenEvaluationRule[]
+        var actionDefaultArgValueRules = new TokenEvaluationRule[]
         {
             commentRule,
             new DelimiterTokenEvaluationRule(
@@ -289,7 +289,7 @@ internal static class TokenizerRules
 
         // Only quoted strings and bare values stopping at ',' or '>' are read here. No sentinel
         // strings are read in this state.
-        var forEachContextRules = new TokenEvaluationRule[]
+        var templateArgDefaultValueRules = new TokenEvaluationRule[]
         {
             commentRule,
             new OverrideStateChangeRule(singleStringRule, overrideableState: true),
@@ -326,26 +326,26 @@ internal static class TokenizerRules
         var rules = new SortedList<TokenizerState, TokenEvaluationRule[]>(Enum.GetValues(typeof(TokenizerState)).Length)
         {
             { TokenizerState.Block, blockRules },
-            { TokenizerState.TemplateName, templateArgListRules },
-            { TokenizerState.TemplateArgumentList, templateArgRules },
+            { TokenizerState.TemplateName, templateNameRules },
+            { TokenizerState.TemplateArgumentList, templateArgListRules },
             { TokenizerState.ActionArgumentList, actionArgListRules },
             { TokenizerState.Predicate, predicateRules },
             { TokenizerState.CallMethodName, callMethodNameRules },
             { TokenizerState.CallMethodArgumentList, callMethodParameterRules },
-            { TokenizerState.AssignVariable, variableAssignright },
+            { TokenizerState.AssignVariable, variableAssignRules },
             { TokenizerState.AssignVariableValue, variableAssignValueRules },
-            { TokenizerState.ForKeyword, forContextKeyRules },
-            { TokenizerState.ForEachKeyword, forContextValueRules },
+            { TokenizerState.ForKeyword, forKeywordRules },
+            { TokenizerState.ForEachKeyword, forEachKeywordRules },
             { TokenizerState.WithKeyword, withContextNameRules },
             { TokenizerState.WithExpressionValue, withContextValueRules },
 
-            { TokenizerState.ArgumentValue, foreachTokenEvaluationRules },
-            { TokenizerState.ForContextValue, actionDefaultArgValueRules },
-            { TokenizerState.ActionDefaultArgumentValue, parenthesizedValueRules },
-            { TokenizerState.ParenthesizedValue, forTokenEvaluationRules },
+            { TokenizerState.ArgumentValue, argumentValueRules },
+            { TokenizerState.ForContextValue, forContextValueRules },
+            { TokenizerState.ActionDefaultArgumentValue, actionDefaultArgValueRules },
+            { TokenizerState.ParenthesizedValue, parenthesizedValueRules },
             { TokenizerState.AsyncToken, asyncTokenRules },
-            { TokenizerState.TemplateArgumentDefaultValue, forEachContextRules },
-            { TokenizerState.LogKeword, logKeywordRules },
+            { TokenizerState.TemplateArgumentDefaultValue, templateArgDefaultValueRules },
+            { TokenizerState.LogKeyword, logKeywordRules },
             { TokenizerState.ThrowMessage, throwMessageRules },
         };
 

@@ -24,6 +24,6 @@ internal enum TokenizerState
     WithExpressionValue,
     ParenthesizedValue,
     AsyncToken,
-    LogKeword,
+    LogKeyword,
     ThrowMessage
 }
