@@ -233,11 +233,11 @@ namespace Privobex.Installer.Configuration
 
             // Receives the instance's connection string. len goes in as the capacity in chars and
             // comes back as the length written.
-            var sqlConnection = new StringBuilder(1000);
+            var connectionString = new StringBuilder(1000);
             uint len = 1000;
 
             uint hr;
-            if ((hr = NativeMethods.LocalDBStartInstance(instanceName, 0, sqlConnection, ref len)) != 0)
+            if ((hr = NativeMethods.LocalDBStartInstance(instanceName, 0, connectionString, ref len)) != 0)
                 throw new Exception();
         }
         /// <summary>
@@ -412,10 +412,7 @@ namespace Privobex.Installer.Configuration
             public unsafe struct LocalDBInstanceInfo
             {
                 public uint cbLocalDBInstanceInfoSize;
-                /// <summary>
-                /// 129 is MAX_LOCALDB_INSTANCE_NAME_LENGTH plus the terminator.
-                /// </summary>
-                public fixed char wszInstanceName[129];
+                public fixed char wszInstanceName[MAX_LOCALDB_INSTANCE_NAME_LENGTH + 1];
                 public uint bExists;
                 public uint bConfigurationCorrupted;
                 public uint bIsRunning;
@@ -424,16 +421,10 @@ namespace Privobex.Installer.Configuration
                 public uint dwBuild;
                 public uint dwRevision;
                 public System.Runtime.InteropServices.ComTypes.FILETIME ftLastStartDateUTC;
-                /// <summary>
-                /// 260 is LOCALDB_MAX_SQLCONNECTION_BUFFER_SIZE.
-                /// </summary>
-                public fixed char wszConnection[260];
+                public fixed char wszConnection[LOCALDB_MAX_SQLCONNECTION_BUFFER_SIZE];
                 public uint bIsShared;
-                public fixed char wszSharedInstanceName[129];
-                /// <summary>
-                /// 187 is MAX_STRING_SID_LENGTH plus the terminator.
-                /// </summary>
-                public fixed char wszOwnerSID[187];
+                public fixed char wszSharedInstanceName[MAX_LOCALDB_INSTANCE_NAME_LENGTH + 1];
+                public fixed char wszOwnerSID[MAX_STRING_SID_LENGTH + 1];
                 public uint bIsAutomatic;
             }
             
@@ -441,11 +432,7 @@ namespace Privobex.Installer.Configuration
             public unsafe struct LocalDBVersionInfo
             {
                 public uint cbLocalDBVersionInfoSize;
-                /// <summary>
-                /// 44 is MAX_LOCALDB_VERSION_LENGTH plus the terminator, the same slot width
-                /// GetVersions uses.
-                /// </summary>
-                public fixed char wszVersion[44];
+                public fixed char wszVersion[MAX_LOCALDB_VERSION_LENGTH + 1];
                 public uint bExists;
                 public uint dwMajor;
                 public uint dwMinor;
