@@ -284,12 +284,12 @@ namespace Privobex.Web.Editors
                 foreach (var editor in this.extensionEditor.externalPropertyEditors)
                     childConfig.Add(editor.Key.Name, editor.Value()?.ToString());
 
-                var removeContext = new ExtensionEditorComponentConfig(childConfig, this.extensionEditor.EditorContext);
+                var componentConfig = new ExtensionEditorComponentConfig(childConfig, this.extensionEditor.EditorContext);
 
                 // Every editor receives the same snapshot, so the order of processing does not
                 // change what the editors read.
                 foreach (var editor in this.extensionEditor.propertyEditors)
-                    editor.ProcessAllValues(removeContext);
+                    editor.ProcessAllValues(componentConfig);
             }
         }
 
