@@ -174,7 +174,7 @@ namespace Privobex.Installer
             // the log file.
             this.WriteEnvironmentInfo();
 
-            void DoRollbackIfNotInstalled()
+            void InstallOrUpgrade()
             {
                 var existingVersion = this.Options.InstalledVersion;
                 // No installed version means a fresh install. With a version, Upgrade must be set,
@@ -216,7 +216,7 @@ namespace Privobex.Installer
 
             try
             {
-                DoRollbackIfNotInstalled();
+                InstallOrUpgrade();
             }
             catch (Exception ex)
             {

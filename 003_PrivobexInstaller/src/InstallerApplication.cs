@@ -34,9 +34,9 @@ namespace Privobex.Installer
 
         static InstallerApplication()
         {
-            var versionAttributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyProductAttribute), false);
-            if (versionAttributes.Length > 0)
-                InstallerProduct = ((AssemblyProductAttribute)versionAttributes[0]).Product;
+            var productAttributes = Assembly.GetEntryAssembly().GetCustomAttributes(typeof(AssemblyProductAttribute), false);
+            if (productAttributes.Length > 0)
+                InstallerProduct = ((AssemblyProductAttribute)productAttributes[0]).Product;
             else
                 InstallerProduct = "Product";
         }
