@@ -11,17 +11,22 @@ public enum InfoBoxType
 /// <summary>
 /// A box that sets its content apart as information, a warning, an error or a success.
 /// </summary>
-public sealed class InfoBox(InfoBoxType type, params ISimpleControl[] controls) : SimpleControl
+public sealed class InfoBox : SimpleControl
 {
-    public InfoBoxType Type { get; } = type;
+    public InfoBox(InfoBoxType type, params ISimpleControl[] controls)
+    {
+        this.Type = type;
+        this.Controls.AddRange(controls);
+    }
+
+    public InfoBoxType Type { get; }
 
     protected override void WriteHtml(SlimHtmlTextWriter writer)
     {
         writer.Write("<div");
         writer.WriteAttribute("class", "info-box " + this.Type.ToString().ToLowerInvariant());
         writer.Write('>');
-        foreach (var control in controls)
-            control.Render(writer);
+        this.WriteChildren(writer);
         writer.Write("</div>");
     }
 }
