@@ -36,7 +36,7 @@ namespace Privobex.Installer.UI
             // Base64-encoded as a form field.
             var data = Zipper.ZipToArray(logFile, "InstallerLog.txt");
 
-            using (var w = new WebClient())
+            using var w = new WebClient();
             w.UploadValues(
                 SubmitReportUrl,
                 new NameValueCollection
